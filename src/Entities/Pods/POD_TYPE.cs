@@ -1,0 +1,16 @@
+namespace SpaceFighter4.Entities.Pods
+{
+    /// <summary>
+    /// Pod kinds. PodPoolManager keeps no pool for UNDEFINED, so it must never be spawned.
+    /// </summary>
+    public enum POD_TYPE
+    {
+        UNDEFINED, // Not used
+        SHIELD,
+        WEAPON,
+        ENGINE,
+        BIGBOMB,
+        GRAVITY,
+        SLOW
+    }
+}
