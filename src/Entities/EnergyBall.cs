@@ -3,7 +3,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using SpaceFighter4.Entities;
-using SpaceFighter4.Graphics.AnimatedSprite;
+using SpaceFighter4.Graphics;
+using static SpaceFighter4.Graphics.AnimatedSprite;
 using SpaceFighter4.Managers;
 using SpaceFighter4.Entities.Ships;
 

@@ -1,14 +1,11 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SpaceFighter4.Entities.Ships;
-using SpaceFighter4.Interfaces;
 using SpaceFighter4.Managers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SpaceFighter4.Entities.Math;
 using SpaceFighter4.Entities.Pods;
-using SpaceFighter4.Entities.Weapons;
 using SpaceFighter4.Screens;
 
 namespace SpaceFighter4.GameModes

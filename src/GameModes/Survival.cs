@@ -6,12 +6,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
-using SpaceFighter4.Graphics.Billboards;
-using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.BroadPhaseEntries;
 using SpaceFighter4.GameModes;
 using SpaceFighter4.Managers;
 

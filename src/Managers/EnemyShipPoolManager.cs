@@ -4,7 +4,7 @@ using System;
 using SpaceFighter4.Entities;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.Entities.Pods;
-using SpaceFighter4.Graphics.AnimatedSprite;
+using static SpaceFighter4.Graphics.AnimatedSprite;
 #endregion
 #region Using Microsoft.Xna.Framework Statements
 using Microsoft.Xna.Framework;

@@ -7,10 +7,11 @@ using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.Entities.Pods;
 using SpaceFighter4.Entities.BossSpaceStation;
 using SpaceFighter4.Entities.SpaceDebris;
-using SpaceFighter4.Graphics.AnimatedSprite;
+using static SpaceFighter4.Graphics.AnimatedSprite;
 
 using SpaceFighter4.Screens;
-using SpaceFighter4.GameModes.Arcade;
+using SpaceFighter4.GameModes;
+using static SpaceFighter4.GameModes.Arcade;
 
 namespace SpaceFighter4.Managers {
 	public class MasterPoolManager {

@@ -4,11 +4,8 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SpaceFighter4.Managers;
-using SpaceFighter4.Collision;
 using SpaceFighter4.Entities;
 using SpaceFighter4.Entities.Ships;
-using SpaceFighter4.Entities.Scenery;
-using SpaceFighter4.Cameras;
 using Microsoft.Xna.Framework.Storage;
 
 namespace SpaceFighter4.Managers

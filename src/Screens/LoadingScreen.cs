@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using System.Threading;
 using SpaceFighter4.Managers;
-using SpaceFighter4.Data;
 
 namespace SpaceFighter4.Screens
 {

@@ -10,7 +10,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Audio;
 
 using SpaceFighter4.Graphics;
-using SpaceFighter4.Graphics.VertexDeclarations;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.Managers;
 
@@ -146,7 +145,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
             {
                 if (mWeakPointSprite != null && mWeakPointEnabled)
                 {
-                    mWeakPointSprite.Update(gameTime, mWeakPoint.Center);
+                    mWeakPointSprite.Update(gameTime, mWeakPoint.Center, -1);
                 }
             }
         }

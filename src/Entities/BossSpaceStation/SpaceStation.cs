@@ -4,12 +4,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SpaceFighter4.Entities.Ships;
-using SpaceFighter4.SpaceMaps;
 using SpaceFighter4.Entities.Pods;
 using SpaceFighter4.Entities;
-using SpaceFighter4.Entities.Particles;
-using SpaceFighter4.ParticleEngine;
-using SpaceFighter4.Sounds;
 
 namespace SpaceFighter4.Entities.BossSpaceStation
 {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.GameModes;
 using SpaceFighter4.Managers;
-using SpaceFighter4.Graphics.PIX;
 
 namespace SpaceFighter4.Entities.BossSpaceStation
 {

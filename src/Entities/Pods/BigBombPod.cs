@@ -4,11 +4,6 @@ using SpaceFighter4.Entities.Ships;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SpaceFighter4.Managers;
-using BEPUphysics.Entities.Prefabs;
-using BEPUphysics.CollisionShapes.ConvexShapes;
-using BEPUphysics.BroadPhaseEntries;
-using BEPUphysics;
-using BEPUphysics.MathExtensions;
 
 namespace SpaceFighter4.Entities.Pods
 {

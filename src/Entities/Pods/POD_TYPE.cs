@@ -11,6 +11,8 @@ namespace SpaceFighter4.Entities.Pods
         ENGINE,
         BIGBOMB,
         GRAVITY,
-        SLOW
+        SLOW,
+        // Ordinary enemies keep the default drop type, which means a random pod.
+        RANDOM = UNDEFINED
     }
 }

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 
 using SpaceFighter4.Managers;
 using SpaceFighter4.Entities.Ships;
-using SpaceFighter4.Graphics.AnimatedSprite;
+using static SpaceFighter4.Graphics.AnimatedSprite;
 
 namespace SpaceFighter4.Entities.Pods
 {

@@ -67,6 +67,12 @@ namespace SpaceFighter4.Entities.Ships
 
         public AnimatedSprite DisabledSprite { get; set; }
 
+        // Capital ships and station parts set their own model, textures and shields after this.
+        public AiShip(int id)
+            : this(id, 1, 0f, 0f, null, null, null, null)
+        {
+        }
+
         public AiShip(int id, int shieldStrength, float rotationRate, float thrust, string texture, string normal, string glow, string model)
             : base (id, shieldStrength, rotationRate, thrust, texture, normal, glow, model, false)
         {
@@ -223,7 +229,7 @@ namespace SpaceFighter4.Entities.Ships
 
             CapitalShips cap = MasterPoolManager.mSelf.CapitalShip;
             double gameTotalTime = gameTime.TotalGameTime.TotalMilliseconds;
-            float targetDist = Vector3.Distance(position: Position, value2: mCurrentTargetShip.Position);
+            float targetDist = Vector3.Distance(value1: Position, value2: mCurrentTargetShip.Position);
             float avoidDist = cap == null || cap.Alive == false ? 20000 : Vector3.Distance(Position, cap.Position);
             int minDistance = 250;
 

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SpaceFighter4.Graphics;
 using SpaceFighter4.Managers;
-using SpaceFighter4.GameModes.Arcade;
+using static SpaceFighter4.GameModes.Arcade;
 
 namespace SpaceFighter4.Entities.Ships
 {

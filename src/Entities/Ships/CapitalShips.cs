@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Input;
 
 using SpaceFighter4.Managers;
 using SpaceFighter4.Graphics;
-using SpaceFighter4.GameModes.Arcade;
+using static SpaceFighter4.GameModes.Arcade;
 using SpaceFighter4.Entities.Pods;
 
 namespace SpaceFighter4.Entities.Ships

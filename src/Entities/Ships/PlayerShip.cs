@@ -4,10 +4,9 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using ModelMeshPart = Microsoft.Xna.Framework.Graphics.ModelMeshPart;
 using Microsoft.Xna.Framework.Graphics;
-using SpaceFighter4.Entities.Weapons;
 using SpaceFighter4.Entities.Pods;
 using SpaceFighter4.Graphics;
-using SpaceFighter4.Graphics.AnimatedSprite;
+using static SpaceFighter4.Graphics.AnimatedSprite;
 using SpaceFighter4.Graphics.UserInterface;
 using SpaceFighter4.Managers;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using SpaceFighter4.Collision;
 using SpaceFighter4.Entities.Pods;
 using SpaceFighter4.Managers;
 using SpaceFighter4.Graphics;

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Input.Touch;
 using SpaceFighter4.Managers;
 using SpaceFighter4.Entities.Ships;
 using Microsoft.Xna.Framework.Input;
-using SpaceFighter4.Graphics.Billboards;
 
 namespace SpaceFighter4.Graphics.UserInterface
 {

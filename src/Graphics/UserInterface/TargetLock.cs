@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using SpaceFighter4.Managers;
-using SpaceFighter4.Cameras;
 using SpaceFighter4.Entities;
 using SpaceFighter4.Entities.Ships;
 

@@ -1,0 +1,13 @@
+// Stand-in for XNA's Xbox services (Microsoft.Xna.Framework.GamerServices): the component that a game
+// adds to reach the Guide. Here it hands the Guide the game window that keyboard input is typed into.
+namespace Microsoft.Xna.Framework.GamerServices
+{
+    public class GamerServicesComponent : GameComponent
+    {
+        public GamerServicesComponent(Game game)
+            : base(game)
+        {
+            Guide.Window = game.Window;
+        }
+    }
+}
