@@ -11,11 +11,11 @@ namespace Game.Tests
     /// <summary>
     /// J14, J15: the high-score rules and the save file, through the storage stand-in.
     /// </summary>
-    [Collection("Game")]
     public class StorageManagerTests : IDisposable
     {
         private readonly string mRoot = Path.Combine(Path.GetTempPath(), "sf4-storage-" + Guid.NewGuid());
         private readonly string mOldRoot = Environment.GetEnvironmentVariable(StorageDevice.RootVariable);
+        private readonly InputManager mOldInput = Globals.mInputManager;
 
         public StorageManagerTests()
         {
@@ -26,6 +26,7 @@ namespace Game.Tests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(StorageDevice.RootVariable, mOldRoot);
+            Globals.mInputManager = mOldInput;
             if (Directory.Exists(mRoot))
             {
                 Directory.Delete(mRoot, true);

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Storage;
+using SpaceFighter4;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Every test that touches the game shares one Game1, in one collection, so there is only one GL context.
+    /// </summary>
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>
+    /// Runs one real Game1 (under Xvfb) on a thread of its own, since its GL context belongs to the
+    /// thread that made it: every call that touches the game goes through Run. Keys are held by
+    /// writing MonoGame's keyboard list, which RunOneFrame does not overwrite.
+    /// </summary>
+    public sealed class GameFixture : IDisposable
+    {
+        private readonly BlockingCollection<Action> mWork = new BlockingCollection<Action>();
+        private readonly List<Keys> mKeys;
+
+        public Game1 Game { get; private set; }
+        public string StorageRoot { get; private set; }
+
+        public GameFixture()
+        {
+            StorageRoot = Path.Combine(Path.GetTempPath(), "sf4-game-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable(StorageDevice.RootVariable, StorageRoot);
+            Guide.SimulateTrialMode = true;
+
+            Thread thread = new Thread(() =>
+            {
+                foreach (Action action in mWork.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+
+            Run(() =>
+            {
+                Game = new Game1();
+                Game.RunOneFrame();
+            });
+            FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
+            mKeys = (List<Keys>)keys.GetValue(null);
+        }
+
+        public void Run(Action action)
+        {
+            ExceptionDispatchInfo error = null;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                mWork.Add(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        error = ExceptionDispatchInfo.Capture(e);
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                });
+                done.Wait();
+            }
+            if (error != null)
+            {
+                error.Throw();
+            }
+        }
+
+        public T Run<T>(Func<T> function)
+        {
+            T result = default(T);
+            Run(() => { result = function(); });
+            return result;
+        }
+
+        public void Frames(int count = 1)
+        {
+            Run(() =>
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    Game.RunOneFrame();
+                }
+            });
+        }
+
+        public void Hold(params Keys[] keys)
+        {
+            Run(() => mKeys.AddRange(keys));
+        }
+
+        public void Release(params Keys[] keys)
+        {
+            Run(() => mKeys.RemoveAll(k => Array.IndexOf(keys, k) >= 0));
+        }
+
+        /// <summary>
+        /// Holds the keys for one frame and lets go for the next.
+        /// </summary>
+        public void Press(params Keys[] keys)
+        {
+            Hold(keys);
+            Frames(1);
+            Release(keys);
+            Frames(1);
+        }
+
+        public void Dispose()
+        {
+            Run(() => Game.Dispose());
+            mWork.CompleteAdding();
+            if (Directory.Exists(StorageRoot))
+            {
+                Directory.Delete(StorageRoot, true);
+            }
+        }
+    }
+}
