@@ -2,15 +2,14 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using System.Threading;
 using SpaceFighter4.Managers;
 
 namespace SpaceFighter4.Screens
 {
     /// <summary>
-    /// Shows slides and a spinning ring while mScreenToLoad loads on the game thread. A background
-    /// thread keeps drawing and presenting frames during the load, because Update blocks until the
-    /// load finishes.
+    /// Shows slides and a ring while mScreenToLoad loads on the game thread. The frame drawn before
+    /// the load stays on screen while Update blocks, since the OpenGL device only draws on the game
+    /// thread.
     /// </summary>
     class LoadingScreen : Screen
     {
@@ -22,7 +21,6 @@ namespace SpaceFighter4.Screens
             Accepted     // User has acknowledged that NextScreen is done loading.
         }
 
-        SpriteBatch mSpriteBatch;
         SpriteFont mFont;
         SlideShow mSlideShow;
         LoadState mState = LoadState.UnDrawn;
@@ -33,9 +31,6 @@ namespace SpaceFighter4.Screens
         float mProgressRotation;
 
         Screen mScreenToLoad;                        // Screen we've been hired to load
-
-        Thread mBackgroundThread;                    // The Thread that the background loader will run on.
-        EventWaitHandle mBackgroundThreadExit;       // Flag object to tell the background thread to exit
 
         ContentManager mContent;                     // Content manager used to load the screens.
 
@@ -81,18 +76,13 @@ namespace SpaceFighter4.Screens
         }
 
         /// <summary>
-        /// Must run before every use, because the Thread is started once in Update and cannot be
-        /// restarted. It also needs mScreenToLoad to be set already.
+        /// Must run before every use. It needs mScreenToLoad to be set already.
         /// </summary>
         public void Reset()
         {
-            mSpriteBatch = null;
             mState = LoadState.UnDrawn;
 
             mScreenToLoad.ResetProgress();
-
-            mBackgroundThread = new Thread(BackgroundThread);
-            mBackgroundThreadExit = new ManualResetEvent(false);
         }
 
         public override void Load(ContentManager Content)
@@ -130,10 +120,6 @@ namespace SpaceFighter4.Screens
                     break;
 
                 case LoadState.Loading:
-                    // Starts the redraw thread before the blocking load, so the screen keeps
-                    // animating while content loads.
-                    mBackgroundThread.Start();
-
                     foreach (Screen screen in mScreenManager.GetScreens())
                     {
                         // Other screens are exited before Unload so their content is not in use
@@ -148,10 +134,6 @@ namespace SpaceFighter4.Screens
                     // Load the new screen
                     mScreenToLoad.Load(mContent);
                     mScreenToLoad.Loaded = true;
-
-                    // Inform the background thread that we are done
-                    mBackgroundThreadExit.Set();
-                    mBackgroundThread.Join();
 
                     mState = mPauseForAcceptance ? LoadState.Loaded : LoadState.Accepted;
                     break;
@@ -179,8 +161,7 @@ namespace SpaceFighter4.Screens
 
         public override void Draw(SpriteBatch spriteBatch)
         {
-            // During Loading the background thread draws. Drawing here too would use the same
-            // sprite batch from two threads.
+            // During Loading, Update is busy with the load, so nothing new is drawn.
             if (mState != LoadState.Loading)
                 DrawScreen(spriteBatch);
 
@@ -220,10 +201,6 @@ namespace SpaceFighter4.Screens
             spriteBatch.DrawString(mFont, displayMessage, textPosition, Color.White);
 
             spriteBatch.End();
-
-            // The background thread reuses this batch. It relies on DrawScreen having run at least
-            // once in the UnDrawn state first.
-            mSpriteBatch = spriteBatch;
         }
 
         private float CalculateProgress()
@@ -246,20 +223,6 @@ namespace SpaceFighter4.Screens
 
             progress = Math.Min(progress, 1.0f);
             return progress;
-        }
-
-        private void BackgroundThread()
-        {
-            // Redraws about 30 times a second until the exit event is set. Each wait also advances
-            // the load time and the slides by 33 ms.
-            TimeSpan wait = TimeSpan.FromMilliseconds(33);
-            while (!mBackgroundThreadExit.WaitOne(wait))
-            {
-                mElapsedLoadTime += wait;
-                mSlideShow.Update(wait);
-                DrawScreen(mSpriteBatch);
-                mScreenManager.Game.GraphicsDevice.Present();
-            }
         }
     }
 }
