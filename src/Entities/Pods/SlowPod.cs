@@ -95,6 +95,7 @@ namespace SpaceFighter4.Entities.Pods
                 // afterwards.
                 mFramesLeft = SlowPod.EFFECT_DURATION;
                 mEffectIsActive = false;
+                mShipsToBePulled.Clear();
                 this.SelfDestruct(true);
             }
         }
