@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -9,6 +10,8 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using SpaceFighter4;
+using SpaceFighter4.Managers;
+using SpaceFighter4.Screens;
 using Xunit;
 
 namespace Game.Tests
@@ -34,6 +37,13 @@ namespace Game.Tests
         public Game1 Game { get; private set; }
         public string StorageRoot { get; private set; }
 
+        /// <summary>
+        /// What startup saw: the title screen waiting with nothing loaded, then the menu once
+        /// Enter had the storage load complete (J01).
+        /// </summary>
+        public bool TitleWaitedForStorage { get; private set; }
+        public bool MenuAfterStorageLoad { get; private set; }
+
         public GameFixture()
         {
             StorageRoot = Path.Combine(Path.GetTempPath(), "sf4-game-" + Guid.NewGuid());
@@ -57,6 +67,32 @@ namespace Game.Tests
             });
             FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
             mKeys = (List<Keys>)keys.GetValue(null);
+
+            Frames(2);
+            TitleWaitedForStorage = Run(() => TopScreen is SplashScreen && !Globals.mStorageManager.HasLoadedData);
+            Press(Keys.Enter);
+            MenuAfterStorageLoad = Run(() => TopScreen is MenuScreen && Globals.mStorageManager.HasLoadedData);
+        }
+
+        public Screen TopScreen
+        {
+            get { return Globals.mScreenManager.GetScreens().Last(); }
+        }
+
+        /// <summary>
+        /// Leaves whatever runs for the menu, as the high-score screen does.
+        /// </summary>
+        public void ShowMenu()
+        {
+            Run(() =>
+            {
+                foreach (Screen screen in Globals.mScreenManager.GetScreens())
+                {
+                    screen.ExitScreen();
+                }
+                Globals.mScreenManager.AddScreen(ScreenState.Menu);
+            });
+            Frames(1);
         }
 
         public void Run(Action action)
@@ -105,14 +141,15 @@ namespace Game.Tests
             });
         }
 
+        // The game thread only runs inside Run, so the key list can be written from here.
         public void Hold(params Keys[] keys)
         {
-            Run(() => mKeys.AddRange(keys));
+            mKeys.AddRange(keys);
         }
 
         public void Release(params Keys[] keys)
         {
-            Run(() => mKeys.RemoveAll(k => Array.IndexOf(keys, k) >= 0));
+            mKeys.RemoveAll(k => Array.IndexOf(keys, k) >= 0);
         }
 
         /// <summary>
