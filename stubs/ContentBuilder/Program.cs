@@ -32,6 +32,7 @@ namespace ContentBuilder
 
             string listPath = Path.Combine(mSource, "assets.txt");
             string[] lines = File.ReadAllLines(listPath);
+            ModelWriter model = null;
             int count = 0;
             for (int i = 0; i < lines.Length; i++)
             {
@@ -50,6 +51,17 @@ namespace ContentBuilder
                 string name = fields[1].Trim();
                 string[] values = fields[2].Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 
+                if (type == "bone" || type == "child")
+                {
+                    model.AddBone(name, Vector(values, 0), type == "child");
+                    continue;
+                }
+                if (model != null)
+                {
+                    model.Save();
+                    model = null;
+                }
+
                 string path = OutputPath(name);
                 switch (type)
                 {
@@ -57,11 +69,17 @@ namespace ContentBuilder
                     case "font": FontWriter.Write(path, Int(values[0])); break;
                     case "sound": WriteSound(path, Float(values[0])); break;
                     case "song": WriteSong(path, values[0]); break;
+                    case "effect": EffectWriter.Write(path, Path.Combine(mSource, Local(values[0]))); break;
+                    case "model": model = new ModelWriter(path, name, values); break;
                     default:
                         Console.Error.WriteLine(listPath + "(" + (i + 1) + "): unknown type " + type);
                         return 1;
                 }
                 count++;
+            }
+            if (model != null)
+            {
+                model.Save();
             }
             Console.WriteLine("ContentBuilder: " + count + " assets written to " + mOutput);
             return 0;
