@@ -5,20 +5,19 @@ using Microsoft.Xna.Framework.Input;
 using SpaceFighter4;
 using SpaceFighter4.Entities;
 using SpaceFighter4.Entities.Ships;
-using SpaceFighter4.GameModes;
 using SpaceFighter4.Managers;
+using SpaceFighter4.Screens;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// J18, J19, J31, J44: the player's camera, maneuvers, kills and score, in an Arcade game built
-    /// as the game screen builds it (the mode's pool manager builds the player).
+    /// J18, J19, J31, J44: the player's camera, maneuvers, kills and score, in an Arcade game
+    /// started from the menu.
     /// </summary>
     [Collection("Game")]
     public class PlayerTests
     {
-        private static readonly GameTime mFrame = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1.0 / 60));
         private readonly GameFixture mFixture;
 
         public PlayerTests(GameFixture fixture)
@@ -26,80 +25,63 @@ namespace Game.Tests
             mFixture = fixture;
         }
 
-        private GameMode StartArcade()
-        {
-            return mFixture.Run(() => (GameMode)new Arcade(1, "Models\\SkyBox", "Textures\\SkyBox"));
-        }
-
         /// <summary>
-        /// Holds the keys for one game frame, so the input manager reads them, and updates the mode
-        /// once in that frame.
+        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one.
         /// </summary>
-        private void UpdateHolding(GameMode mode, params Keys[] keys)
+        private Player StartArcade()
         {
-            mFixture.Hold(keys);
-            mFixture.Frames(1);
-            mFixture.Run(() => mode.Update(mFrame));
-            mFixture.Release(keys);
-            mFixture.Frames(1);
+            mFixture.ShowMenu();
+            mFixture.Press(Keys.Enter);
+            mFixture.Frames(3);
+            mFixture.Press(Keys.Enter);
+            Assert.IsType<GameScreen>(mFixture.Run(() => mFixture.TopScreen));
+            return mFixture.Run(() => MasterPoolManager.mSelf.PlayerList[0]);
         }
 
         [Fact]
         public void KillByGeneralDamageCreditsThePlayerByClass()
         {
-            StartArcade();
+            Player player = StartArcade();
             mFixture.Run(() =>
             {
-                MasterPoolManager pool = MasterPoolManager.mSelf;
-                pool.SpawnEnemies(1, new Vector3(0, 0, -1000), EnemyClass.Heavy);
-                AiShip enemy = pool.EnemyShipPoolManager.ActiveEnemyShipList.Values.First();
+                MasterPoolManager.mSelf.SpawnEnemies(1, new Vector3(0, 0, -1000), EnemyClass.Heavy);
+                AiShip enemy = MasterPoolManager.mSelf.EnemyShipPoolManager.ActiveEnemyShipList.Values.First();
 
                 enemy.ApplyGeneralDamage(enemy.ShieldStrength);
-
-                Player player = pool.PlayerList[0];
-                Assert.Equal(1, player.Kills);
-                Assert.Equal(50 + 50 * 2, player.Score);
             });
+            Assert.Equal(1, player.Kills);
+            Assert.Equal(50 + 50 * 2, player.Score);
+            mFixture.ShowMenu();
         }
 
         [Fact]
         public void SwitchCameraMovesTheCameraIntoTheCockpit()
         {
-            GameMode mode = StartArcade();
-            Player player = mFixture.Run(() => MasterPoolManager.mSelf.PlayerList[0]);
+            Player player = StartArcade();
             Func<float> fromCockpit = () => mFixture.Run(() => Vector3.Distance(player.CameraPosition,
                 (player.PlayerShip.CockpitLocation * player.PlayerShip.World).Translation));
-
-            UpdateHolding(mode);
             Assert.True(fromCockpit() > 50f);
 
-            UpdateHolding(mode, Keys.V);
+            mFixture.Press(Keys.V);
             Assert.True(fromCockpit() < 0.01f);
+            mFixture.ShowMenu();
         }
 
         [Fact]
         public void BarrelRollRollsTheShipAndTheCameraFollowsAgainAfterIt()
         {
-            GameMode mode = StartArcade();
-            PlayerShip ship = mFixture.Run(() => MasterPoolManager.mSelf.PlayerList[0].PlayerShip);
+            PlayerShip ship = StartArcade().PlayerShip;
 
-            UpdateHolding(mode, Keys.Z);
+            mFixture.Press(Keys.Z);
             Assert.True(ship.IsManeuvering);
             Assert.Equal(PlayerShip.ManeuveringState.Maneuver.RollLeft, ship.ShipManeuver);
-
-            UpdateHolding(mode);
             Assert.True(ship.Roll < 0f);
             Assert.Equal(0f, ship.Thrust);
 
-            mFixture.Run(() =>
-            {
-                for (int i = 0; i < 50; i++)
-                {
-                    mode.Update(mFrame);
-                }
-            });
+            mFixture.Frames(52);
             Assert.False(ship.IsManeuvering);
             Assert.Equal(Camera.CAM_LERP_MAX, Camera.mCamLerp);
+            mFixture.ShowMenu();
         }
     }
 }
