@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.GameModes;
@@ -14,12 +15,6 @@ namespace SpaceFighter4.Entities.Pods
     public class BasePod : Entity
     {
         #region Fields
-
-        /// <summary>
-        /// Share of the way the heading turns toward the target each update. Below one half, so
-        /// a target straight behind never lerps the heading to zero.
-        /// </summary>
-        protected const float TURN_RATE = 0.2f;
 
         protected POD_TYPE mPodType;
         protected Arcade.ArcadeRound mRound;
@@ -191,16 +186,22 @@ namespace SpaceFighter4.Entities.Pods
                     return;
                 }
 
-                Vector3 goal = mLaunched ? TargetShip.TargetPosition : TargetShip.Position;
-                if (goal != mPosition)
+                Vector3 toGoal = (mLaunched ? TargetShip.TargetPosition : TargetShip.Position) - mPosition;
+                float distance = toGoal.Length();
+                float dt = (float)gameTime.ElapsedGameTime.TotalSeconds;
+
+                // Speed builds up from the pod's thrust under the usual drag, always straight at
+                // the goal, and a step never carries the pod past it, so it cannot circle its
+                // target.
+                float speed = (mVelocity.Length() + mMaxThrust * dt) * mDragForce;
+                if (distance > 0)
                 {
-                    Direction = Vector3.Normalize(Vector3.Lerp(Direction, Vector3.Normalize(goal - mPosition), TURN_RATE));
+                    Direction = toGoal / distance;
+                    mPosition += Direction * Math.Min(speed * dt, distance);
                 }
-                mThrust = mMaxThrust;
+                mVelocity = Direction * speed;
 
                 UpdateRotationVectors();
-                UpdateWorldMatrix();
-                Move(gameTime);
                 UpdateWorldMatrix();
                 UpdateBoundingSpheres();
             }
