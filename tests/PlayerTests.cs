@@ -26,7 +26,9 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one.
+        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one. A tip
+        /// left pending by an earlier game (a first warp-in raises one) would hold this game, so it
+        /// is dropped.
         /// </summary>
         private Player StartArcade()
         {
@@ -35,7 +37,11 @@ namespace Game.Tests
             mFixture.Frames(3);
             mFixture.Press(Keys.Enter);
             Assert.IsType<GameScreen>(mFixture.Run(() => mFixture.TopScreen));
-            return mFixture.Run(() => MasterPoolManager.mSelf.PlayerList[0]);
+            return mFixture.Run(() =>
+            {
+                Globals.tipPause = false;
+                return MasterPoolManager.mSelf.PlayerList[0];
+            });
         }
 
         [Fact]

@@ -74,20 +74,33 @@ namespace SpaceFighter4.Graphics.UserInterface
             spriteBatch.Draw(Globals.mRadarImage, mFrontCenter, null, Color.White, 0, mRadarOrigin, mFrontScale, SpriteEffects.None, 0);
             spriteBatch.Draw(Globals.mRadarImage, mRearCenter, null, Color.White, 0, mRadarOrigin, mRearScale, SpriteEffects.None, 0);
 
+            // The target's blip is drawn last, so the wingmen around it never hide it.
+            AiShip target = null;
             foreach (AiShip ship in enemyShipList.Values)
             {
-                bool front;
-                Vector2 position;
-                if (!PlaceBlip(playerPos, rotation, ship.Position, out front, out position))
+                if (ship.ShipId == targetId)
                 {
+                    target = ship;
                     continue;
                 }
 
                 Color color = Color.Yellow;
-                if (ship.ShipId == targetId) { color = Color.Red; }
-                else if (ship.Disabled) { color = Color.White; }
+                if (ship.Disabled) { color = Color.White; }
                 else if (ship is CapitalShips) { color = Color.Blue; }
+                DrawBlip(spriteBatch, playerPos, rotation, ship.Position, color);
+            }
+            if (target != null)
+            {
+                DrawBlip(spriteBatch, playerPos, rotation, target.Position, Color.Red);
+            }
+        }
 
+        private void DrawBlip(SpriteBatch spriteBatch, Vector3 playerPos, Matrix rotation, Vector3 shipPos, Color color)
+        {
+            bool front;
+            Vector2 position;
+            if (PlaceBlip(playerPos, rotation, shipPos, out front, out position))
+            {
                 spriteBatch.Draw(Globals.mEnemyImage, position, null, color, 0, mBlipOrigin, mBlipScale, SpriteEffects.None, 0);
             }
         }
