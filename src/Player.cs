@@ -69,7 +69,9 @@ namespace SpaceFighter4
 
         /// <summary>
         /// Input first, so a maneuver starts in this frame's ship update; the camera and the HUD
-        /// follow the ship after it has moved.
+        /// follow the ship after it has moved. The HUD is updated here rather than in DrawHUD: only
+        /// here are the frame time and this frame's copy of the targets (with the capital ship and
+        /// station parts, to which the target lock adds turrets) at hand.
         /// </summary>
         public void Update(GameTime gameTime, Dictionary<int, AiShip> enemyShips)
         {

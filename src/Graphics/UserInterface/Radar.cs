@@ -42,8 +42,8 @@ namespace SpaceFighter4.Graphics.UserInterface
             Globals.mEnemyImage = content.Load<Texture2D>(@"HUD\RadarBlip");
 
             // With a 1280x720 safe area: buffer 20, the forward disc (radius 100) centred at
-            // (1160, 120) and the rear disc (radius 70) at (1190, 310). The pause labels sit 150
-            // and 120 pixels left of these centres, 50 pixels clear of each disc.
+            // (1160, 120) and the rear disc (radius 70) at (1190, 310). The pause labels end 150
+            // and 120 pixels left of these centres, 50 pixels short of each disc.
             mTitleSafe = Globals.mGraphicsDevice.Viewport.TitleSafeArea;
             float buffer = mTitleSafe.Width / 64;
             mFrontRadius = Globals.mRadarScreenRadius;
