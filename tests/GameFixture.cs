@@ -80,12 +80,14 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Leaves whatever runs for the menu, as the high-score screen does.
+        /// Leaves whatever runs for the menu, as the high-score screen does, and drops a help tip
+        /// that a game walked away from left up (in play only death ends a game, and it clears tips).
         /// </summary>
         public void ShowMenu()
         {
             Run(() =>
             {
+                Globals.tipPause = false;
                 foreach (Screen screen in Globals.mScreenManager.GetScreens())
                 {
                     screen.ExitScreen();
@@ -161,6 +163,24 @@ namespace Game.Tests
             Frames(1);
             Release(keys);
             Frames(1);
+        }
+
+        /// <summary>
+        /// From the menu: moves down the given number of rows, picks the entry, and accepts the
+        /// loading screen once the game has loaded.
+        /// </summary>
+        public void StartGame(int rowsDown)
+        {
+            ShowMenu();
+            for (int i = 0; i < rowsDown; i++)
+            {
+                Press(Keys.Down);
+            }
+            Press(Keys.Enter);
+            Assert.IsType<LoadingScreen>(Run(() => TopScreen));
+            Frames(3);
+            Press(Keys.Enter);
+            Assert.IsType<GameScreen>(Run(() => TopScreen));
         }
 
         public void Dispose()

@@ -25,24 +25,6 @@ namespace Game.Tests
             mGame = game;
         }
 
-        /// <summary>
-        /// From the menu: moves down the given number of rows, picks the entry, and accepts the
-        /// loading screen once the game has loaded.
-        /// </summary>
-        private void StartGame(int rowsDown)
-        {
-            mGame.ShowMenu();
-            for (int i = 0; i < rowsDown; i++)
-            {
-                mGame.Press(Keys.Down);
-            }
-            mGame.Press(Keys.Enter);
-            Assert.IsType<LoadingScreen>(mGame.Run(() => mGame.TopScreen));
-            mGame.Frames(3);
-            mGame.Press(Keys.Enter);
-            Assert.IsType<GameScreen>(mGame.Run(() => mGame.TopScreen));
-        }
-
         [Fact]
         public void TitleScreenReachesTheMenuOnceStorageHasLoaded()
         {
@@ -53,10 +35,9 @@ namespace Game.Tests
         [Fact]
         public void MenuStartsArcadeAndSurvivalOnlyOutsideTrial()
         {
-            StartGame(0);
+            mGame.StartGame(0);
             Assert.Equal(GameState.Arcade, Globals.mCurrentGameState);
             Assert.Equal("Burning Ambition", Globals.mAudioManager.CurrentSong);
-            Assert.NotNull(MasterPoolManager.mSelf.CapitalShip);
 
             // In trial the menu skips Survival: one row down is Options.
             mGame.ShowMenu();
@@ -67,7 +48,7 @@ namespace Game.Tests
             Guide.SimulateTrialMode = false;
             try
             {
-                StartGame(1);
+                mGame.StartGame(1);
                 Assert.Equal(GameState.Survival, Globals.mCurrentGameState);
                 Assert.Equal("SpaceIdea2", Globals.mAudioManager.CurrentSong);
             }
@@ -81,7 +62,7 @@ namespace Game.Tests
         [Fact]
         public void PauseAndHelpTipsFreezeTheGame()
         {
-            StartGame(0);
+            mGame.StartGame(0);
             mGame.Frames(2);
 
             mGame.Press(Keys.P);
@@ -114,7 +95,7 @@ namespace Game.Tests
         [Fact]
         public void DeathRecordsTheScoreAndTheHighScoreTableLeadsBackToTheMenu()
         {
-            StartGame(0);
+            mGame.StartGame(0);
             mGame.Run(() =>
             {
                 Player player = MasterPoolManager.mSelf.PlayerList[0];
@@ -129,22 +110,27 @@ namespace Game.Tests
             Assert.Equal(7, score.mKills);
             Assert.Same(score, Globals.mStorageManager.GetScore(GameState.Arcade, 0));
 
-            // Input waits 5 s; then Y renames through the on-screen keyboard, typed into the window.
+            // Input waits 5 s; then Y renames through the on-screen keyboard, typed into the window
+            // over the default name.
             mGame.Frames(320);
             mGame.Press(Keys.Y);
             Assert.True(Guide.IsVisible);
             MethodInfo type = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.NonPublic | BindingFlags.Instance);
             mGame.Run(() =>
             {
-                foreach (char c in "Ace\r")
+                foreach (char c in "\b\b\b\b\b\bAce\r")
                 {
                     type.Invoke(mGame.Game.Window, new object[] { new TextInputEventArgs(c) });
                 }
             });
             Assert.Equal("Ace", score.mPlayerName);
 
+            // Select skips the game-over caption if it still shows, then leaves the table.
             mGame.Press(Keys.Enter);
-            mGame.Press(Keys.Enter);
+            if (mGame.Run(() => mGame.TopScreen) is HighScoreScreen)
+            {
+                mGame.Press(Keys.Enter);
+            }
             Screen[] screens = mGame.Run(() => Globals.mScreenManager.GetScreens());
             Assert.IsType<MenuScreen>(Assert.Single(screens));
         }

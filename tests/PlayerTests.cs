@@ -32,11 +32,7 @@ namespace Game.Tests
         /// </summary>
         private Player StartArcade()
         {
-            mFixture.ShowMenu();
-            mFixture.Press(Keys.Enter);
-            mFixture.Frames(3);
-            mFixture.Press(Keys.Enter);
-            Assert.IsType<GameScreen>(mFixture.Run(() => mFixture.TopScreen));
+            mFixture.StartGame(0);
             return mFixture.Run(() =>
             {
                 Globals.tipPause = false;
