@@ -63,6 +63,9 @@ namespace Game.Tests
             Run(() =>
             {
                 Game = new Game1();
+                // One update a frame: a fixed step would catch up on a slow frame with several
+                // updates, and a key held for one frame could then repeat.
+                Game.IsFixedTimeStep = false;
                 Game.RunOneFrame();
             });
             FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
