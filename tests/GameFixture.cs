@@ -63,6 +63,9 @@ namespace Game.Tests
             Run(() =>
             {
                 Game = new Game1();
+                // One update a frame: a fixed step would catch up on a slow frame with several
+                // updates, and a key held for one frame could then repeat.
+                Game.IsFixedTimeStep = false;
                 Game.RunOneFrame();
             });
             FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
@@ -80,12 +83,14 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Leaves whatever runs for the menu, as the high-score screen does.
+        /// Leaves whatever runs for the menu, as the high-score screen does, and drops a help tip
+        /// that a game walked away from left up (in play only death ends a game, and it clears tips).
         /// </summary>
         public void ShowMenu()
         {
             Run(() =>
             {
+                Globals.tipPause = false;
                 foreach (Screen screen in Globals.mScreenManager.GetScreens())
                 {
                     screen.ExitScreen();
@@ -161,6 +166,24 @@ namespace Game.Tests
             Frames(1);
             Release(keys);
             Frames(1);
+        }
+
+        /// <summary>
+        /// From the menu: moves down the given number of rows, picks the entry, and accepts the
+        /// loading screen once the game has loaded.
+        /// </summary>
+        public void StartGame(int rowsDown)
+        {
+            ShowMenu();
+            for (int i = 0; i < rowsDown; i++)
+            {
+                Press(Keys.Down);
+            }
+            Press(Keys.Enter);
+            Assert.IsType<LoadingScreen>(Run(() => TopScreen));
+            Frames(3);
+            Press(Keys.Enter);
+            Assert.IsType<GameScreen>(Run(() => TopScreen));
         }
 
         public void Dispose()

@@ -26,16 +26,18 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one.
+        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one. A tip
+        /// left pending by an earlier game (a first warp-in raises one) would hold this game, so it
+        /// is dropped.
         /// </summary>
         private Player StartArcade()
         {
-            mFixture.ShowMenu();
-            mFixture.Press(Keys.Enter);
-            mFixture.Frames(3);
-            mFixture.Press(Keys.Enter);
-            Assert.IsType<GameScreen>(mFixture.Run(() => mFixture.TopScreen));
-            return mFixture.Run(() => MasterPoolManager.mSelf.PlayerList[0]);
+            mFixture.StartGame(0);
+            return mFixture.Run(() =>
+            {
+                Globals.tipPause = false;
+                return MasterPoolManager.mSelf.PlayerList[0];
+            });
         }
 
         [Fact]

@@ -42,8 +42,8 @@ namespace SpaceFighter4.Graphics.UserInterface
             Globals.mEnemyImage = content.Load<Texture2D>(@"HUD\RadarBlip");
 
             // With a 1280x720 safe area: buffer 20, the forward disc (radius 100) centred at
-            // (1160, 120) and the rear disc (radius 70) at (1190, 310). The pause labels sit 150
-            // and 120 pixels left of these centres, 50 pixels clear of each disc.
+            // (1160, 120) and the rear disc (radius 70) at (1190, 310). The pause labels end 150
+            // and 120 pixels left of these centres, 50 pixels short of each disc.
             mTitleSafe = Globals.mGraphicsDevice.Viewport.TitleSafeArea;
             float buffer = mTitleSafe.Width / 64;
             mFrontRadius = Globals.mRadarScreenRadius;
@@ -74,20 +74,33 @@ namespace SpaceFighter4.Graphics.UserInterface
             spriteBatch.Draw(Globals.mRadarImage, mFrontCenter, null, Color.White, 0, mRadarOrigin, mFrontScale, SpriteEffects.None, 0);
             spriteBatch.Draw(Globals.mRadarImage, mRearCenter, null, Color.White, 0, mRadarOrigin, mRearScale, SpriteEffects.None, 0);
 
+            // The target's blip is drawn last, so the wingmen around it never hide it.
+            AiShip target = null;
             foreach (AiShip ship in enemyShipList.Values)
             {
-                bool front;
-                Vector2 position;
-                if (!PlaceBlip(playerPos, rotation, ship.Position, out front, out position))
+                if (ship.ShipId == targetId)
                 {
+                    target = ship;
                     continue;
                 }
 
                 Color color = Color.Yellow;
-                if (ship.ShipId == targetId) { color = Color.Red; }
-                else if (ship.Disabled) { color = Color.White; }
+                if (ship.Disabled) { color = Color.White; }
                 else if (ship is CapitalShips) { color = Color.Blue; }
+                DrawBlip(spriteBatch, playerPos, rotation, ship.Position, color);
+            }
+            if (target != null)
+            {
+                DrawBlip(spriteBatch, playerPos, rotation, target.Position, Color.Red);
+            }
+        }
 
+        private void DrawBlip(SpriteBatch spriteBatch, Vector3 playerPos, Matrix rotation, Vector3 shipPos, Color color)
+        {
+            bool front;
+            Vector2 position;
+            if (PlaceBlip(playerPos, rotation, shipPos, out front, out position))
+            {
                 spriteBatch.Draw(Globals.mEnemyImage, position, null, color, 0, mBlipOrigin, mBlipScale, SpriteEffects.None, 0);
             }
         }
