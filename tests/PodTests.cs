@@ -18,7 +18,7 @@ namespace Game.Tests
     /// MasterPoolManager (the pods, the ships and the collision pass that joins them).
     /// </summary>
     [Collection("Game")]
-    public class PodTests : IDisposable
+    public class PodTests
     {
         private static readonly TimeSpan Step = TimeSpan.FromSeconds(1.0 / 60);
 
@@ -28,14 +28,6 @@ namespace Game.Tests
         public PodTests(GameFixture fixture)
         {
             mFixture = fixture;
-        }
-
-        /// <summary>
-        /// Collected pods raise their help tip, which would hold the next game screen.
-        /// </summary>
-        public void Dispose()
-        {
-            mFixture.Run(() => Globals.tipPause = false);
         }
 
         private MasterPoolManager World { get { return MasterPoolManager.mSelf; } }
