@@ -63,9 +63,6 @@ namespace Game.Tests
             Run(() =>
             {
                 Game = new Game1();
-                // One update a frame: a fixed step would catch up on a slow frame with several
-                // updates, and a key held for one frame could then repeat.
-                Game.IsFixedTimeStep = false;
                 Game.RunOneFrame();
             });
             FieldInfo keys = typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
@@ -135,12 +132,22 @@ namespace Game.Tests
             return result;
         }
 
-        public void Frames(int count = 1)
+        /// <summary>
+        /// Runs frames of one fixed 1/60 s update each, as the game runs at full speed: the timer is
+        /// reset before each, so a slow software-rendered frame is not caught up with more updates
+        /// (a key held for one frame would repeat). Without draw, frames go by faster.
+        /// </summary>
+        public void Frames(int count = 1, bool draw = true)
         {
             Run(() =>
             {
                 for (int i = 0; i < count; i++)
                 {
+                    Game.ResetElapsedTime();
+                    if (!draw)
+                    {
+                        Game.SuppressDraw();
+                    }
                     Game.RunOneFrame();
                 }
             });

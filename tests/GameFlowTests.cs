@@ -112,11 +112,7 @@ namespace Game.Tests
 
             // Input waits 5 s; then Y renames through the on-screen keyboard, typed into the window
             // over the default name.
-            for (int i = 0; i < 14; i++)
-            {
-                System.Threading.Thread.Sleep(400);
-                mGame.Frames(1);
-            }
+            mGame.Frames(320, false);
             mGame.Press(Keys.Y);
             Assert.True(Guide.IsVisible);
             MethodInfo type = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.NonPublic | BindingFlags.Instance);
