@@ -115,22 +115,29 @@ namespace Game.Tests
             mGame.Frames(320, false);
             mGame.Press(Keys.Y);
             Assert.True(Guide.IsVisible);
+            // As on a real key press, the Enter that ends the typing is held down as it is typed:
+            // it must not also count as Select for the table.
             MethodInfo type = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.NonPublic | BindingFlags.Instance);
             mGame.Run(() =>
             {
-                foreach (char c in "\b\b\b\b\b\bAce\r")
+                foreach (char c in "\b\b\b\b\b\bAce")
                 {
                     type.Invoke(mGame.Game.Window, new object[] { new TextInputEventArgs(c) });
                 }
             });
+            mGame.Hold(Keys.Enter);
+            mGame.Run(() => type.Invoke(mGame.Game.Window, new object[] { new TextInputEventArgs('\r', Keys.Enter) }));
+            mGame.Frames(2);
+            mGame.Release(Keys.Enter);
+            mGame.Frames(1);
             Assert.Equal("Ace", score.mPlayerName);
+            Assert.False(Guide.IsVisible);
+            Assert.IsType<HighScoreScreen>(mGame.Run(() => mGame.TopScreen));
 
-            // Select skips the game-over caption if it still shows, then leaves the table.
+            // Select skips the game-over caption, then leaves the table.
             mGame.Press(Keys.Enter);
-            if (mGame.Run(() => mGame.TopScreen) is HighScoreScreen)
-            {
-                mGame.Press(Keys.Enter);
-            }
+            Assert.IsType<HighScoreScreen>(mGame.Run(() => mGame.TopScreen));
+            mGame.Press(Keys.Enter);
             Screen[] screens = mGame.Run(() => Globals.mScreenManager.GetScreens());
             Assert.IsType<MenuScreen>(Assert.Single(screens));
         }

@@ -1,5 +1,6 @@
 // Stand-in for XNA's Xbox services (Microsoft.Xna.Framework.GamerServices): the component that a game
-// adds to reach the Guide. Here it hands the Guide the game window that keyboard input is typed into.
+// adds to reach the Guide. Here it hands the Guide the game window that keyboard input is typed into,
+// and completes the keyboard input each frame once it is typed.
 namespace Microsoft.Xna.Framework.GamerServices
 {
     public class GamerServicesComponent : GameComponent
@@ -8,6 +9,12 @@ namespace Microsoft.Xna.Framework.GamerServices
             : base(game)
         {
             Guide.Window = game.Window;
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            Guide.Update();
+            base.Update(gameTime);
         }
     }
 }

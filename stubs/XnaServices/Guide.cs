@@ -9,6 +9,8 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         private static StandInAsyncResult mKeyboardResult;
         private static StringBuilder mTypedText;
+        private static bool mFinished;
+        private static string mResultText;
 
         static Guide()
         {
@@ -34,6 +36,7 @@ namespace Microsoft.Xna.Framework.GamerServices
                 throw new InvalidOperationException("The keyboard input is already open.");
             }
             mTypedText = new StringBuilder(defaultText ?? string.Empty);
+            mFinished = false;
             mKeyboardResult = new StandInAsyncResult(callback, state);
             if (Window != null)
             {
@@ -49,10 +52,14 @@ namespace Microsoft.Xna.Framework.GamerServices
             return (string)((StandInAsyncResult)result).Result;
         }
 
-        /// <summary>Takes one character typed into the window: Enter completes, Escape cancels.</summary>
+        /// <summary>
+        /// Takes one character typed into the window: Enter completes, Escape cancels. The input
+        /// completes in the component's Update, after the game's own update of that frame, so the
+        /// Enter that closes it is not also a fresh press for the game.
+        /// </summary>
         internal static void OnTextInput(object sender, TextInputEventArgs e)
         {
-            if (mKeyboardResult == null)
+            if (mKeyboardResult == null || mFinished)
             {
                 return;
             }
@@ -79,13 +86,24 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         private static void Finish(string text)
         {
+            mFinished = true;
+            mResultText = text;
+        }
+
+        internal static void Update()
+        {
+            if (!mFinished)
+            {
+                return;
+            }
             StandInAsyncResult result = mKeyboardResult;
             mKeyboardResult = null;
+            mFinished = false;
             if (Window != null)
             {
                 Window.TextInput -= OnTextInput;
             }
-            result.Complete(text, false);
+            result.Complete(mResultText, false);
         }
     }
 }
