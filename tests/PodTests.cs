@@ -203,6 +203,15 @@ namespace Game.Tests
                 float before = Vector3.Distance(pulled.Position, gravity.Position);
                 Until(() => false, 60);
                 Assert.True(Vector3.Distance(pulled.Position, gravity.Position) < before - 200);
+
+                // Destroyed before its time is up, it ends its effect: spawned again, it flies.
+                gravity.SelfDestruct(true);
+                Until(() => false, 1);
+                BasePod again = Spawn(POD_TYPE.GRAVITY, Ship.Position + Ship.Direction * 300);
+                Assert.Same(gravity, again);
+                Vector3 start = again.Position;
+                Until(() => false, 5);
+                Assert.NotEqual(start, again.Position);
             });
         }
 

@@ -84,7 +84,7 @@ namespace SpaceFighter4.Entities.Pods
         /// <summary>
         /// Kills the pod and hands it back to its pool; with explode it bursts where it is.
         /// </summary>
-        public void SelfDestruct(bool explode)
+        public virtual void SelfDestruct(bool explode)
         {
             if (!mIsAlive)
                 return;

@@ -57,11 +57,23 @@ namespace SpaceFighter4.Entities.Pods
 
             if (--mFramesLeft <= 0)
             {
+                SelfDestruct(true);
+            }
+        }
+
+        /// <summary>
+        /// Ends the black hole and its sound with the pod, also when something destroys the pod
+        /// before its time is up.
+        /// </summary>
+        public override void SelfDestruct(bool explode)
+        {
+            if (mEffectIsActive)
+            {
                 mEffectIsActive = false;
                 mBlackHole.TotalFrames = 0;
                 Globals.mAudioManager.StopGravitySound(mGravitySoundIndex);
-                SelfDestruct(true);
             }
+            base.SelfDestruct(explode);
         }
 
         public void Activate()
