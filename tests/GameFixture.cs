@@ -80,14 +80,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Leaves whatever runs for the menu, as the high-score screen does, and drops a help tip
-        /// that a game walked away from left up (in play only death ends a game, and it clears tips).
+        /// Leaves whatever runs for the menu, as the high-score screen does.
         /// </summary>
         public void ShowMenu()
         {
             Run(() =>
             {
-                Globals.tipPause = false;
                 foreach (Screen screen in Globals.mScreenManager.GetScreens())
                 {
                     screen.ExitScreen();

@@ -26,18 +26,12 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one. A tip
-        /// left pending by an earlier game (a first warp-in raises one) would hold this game, so it
-        /// is dropped.
+        /// Arcade from the menu, accepted on the loading screen once loaded; returns player one.
         /// </summary>
         private Player StartArcade()
         {
             mFixture.StartGame(0);
-            return mFixture.Run(() =>
-            {
-                Globals.tipPause = false;
-                return MasterPoolManager.mSelf.PlayerList[0];
-            });
+            return mFixture.Run(() => MasterPoolManager.mSelf.PlayerList[0]);
         }
 
         [Fact]

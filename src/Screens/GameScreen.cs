@@ -41,6 +41,8 @@ namespace SpaceFighter4.Screens
         {
             mTipFont = content.Load<SpriteFont>("SpriteFonts\\OptionsFont");
             Globals.mInputManager.paused = false;
+            // The last game kept updating under the high-score screen and may have raised a tip.
+            Globals.tipPause = false;
             mScoreRecorded = false;
 
             if (Globals.mCurrentGameState == GameState.Survival)
