@@ -32,6 +32,10 @@ namespace SpaceFighter4
 
         private Camera mCamera;
         private HUD mHUD;
+        /// <summary>
+        /// This frame's targets, with the capital ship and station parts, for the HUD to draw.
+        /// </summary>
+        private Dictionary<int, AiShip> mTargets = new Dictionary<int, AiShip>();
 
         #endregion
 
@@ -103,6 +107,7 @@ namespace SpaceFighter4
             mCamera.UpdateChaseTarget(chase);
             mCamera.Update(gameTime);
 
+            mTargets = enemyShips;
             mHUD.Update(gameTime, enemyShips, PlayerShip.World, PlayerShip.ShieldStrength,
                 PlayerShip.Position, PlayerShip.IsInvincible);
 
@@ -142,11 +147,13 @@ namespace SpaceFighter4
         }
 
         /// <summary>
-        /// Drawn inside the game screen's sprite batch; the HUD was updated in Update.
+        /// Drawn inside the game screen's sprite batch; the HUD was updated in Update. The pool's
+        /// own enemy list holds no capital ship or station part, so the radar draws the targets
+        /// of this frame's Update instead.
         /// </summary>
         public void DrawHUD(SpriteBatch spriteBatch, Dictionary<int, AiShip> enemyShips)
         {
-            mHUD.Draw(spriteBatch, PlayerShip.Position, PlayerShip.Velocity, Kills, Score, enemyShips);
+            mHUD.Draw(spriteBatch, PlayerShip.Position, PlayerShip.Velocity, Kills, Score, mTargets);
         }
 
         #endregion
