@@ -5,7 +5,7 @@ namespace SpaceFighter4.Entities.Pods
     /// </summary>
     public enum POD_TYPE
     {
-        UNDEFINED, // Not used
+        UNDEFINED, // The default; never spawned
         SHIELD,
         WEAPON,
         ENGINE,
