@@ -160,7 +160,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
                     {
                         if (pieces.IsAlive)
                         {
-                            targetList.Add(pieces.ID, pieces);
+                            targetList.Add(pieces.ShipId, pieces);
                         }
                     }
 
@@ -171,7 +171,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
                     {
                         if (pieces.IsAlive)
                         {
-                            targetList.Add(pieces.ID, pieces);
+                            targetList.Add(pieces.ShipId, pieces);
 
                             // From the inner ring phase on, turrets count as targets, but only
                             // those on a living section.
@@ -188,7 +188,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
                 case SpaceStationPhase.Core:
                     if (mLowerPillar.IsAlive)
                     {
-                        targetList.Add(mLowerPillar.ID, mLowerPillar);
+                        targetList.Add(mLowerPillar.ShipId, mLowerPillar);
                     }
 
                     if (mUpperPillar.IsAlive)
