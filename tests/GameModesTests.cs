@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.GamerServices;
+using SpaceFighter4;
+using SpaceFighter4.Entities.Ships;
+using SpaceFighter4.GameModes;
+using SpaceFighter4.Managers;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// J38-J40, J42: the Arcade rounds and the Survival waves as GameScreen runs them.
+    /// </summary>
+    [Collection("Game")]
+    public class GameModesTests : IDisposable
+    {
+        private readonly GameFixture mGame;
+        private readonly bool mTips;
+
+        /// <summary>
+        /// Help tips are off, so none holds the game while the test runs it.
+        /// </summary>
+        public GameModesTests(GameFixture game)
+        {
+            mGame = game;
+            mTips = Globals.mStorageManager.HelpTipsEnabled;
+            Globals.mStorageManager.HelpTipsEnabled = false;
+        }
+
+        public void Dispose()
+        {
+            Globals.mStorageManager.HelpTipsEnabled = mTips;
+            mGame.ShowMenu();
+        }
+
+        /// <summary>
+        /// Each round's capital ship comes when its first phase runs out and fights in the third;
+        /// its death brings the next round, and after the third the space station.
+        /// </summary>
+        [Fact]
+        public void EachRoundsCapitalShipThenTheStation()
+        {
+            TimeSpan[] limits = { Arcade.mR1P1TimeLimit, Arcade.mR2P1TimeLimit, Arcade.mR3P1TimeLimit };
+            mGame.StartGame(0);
+            mGame.Run(() => MasterPoolManager.mSelf.PlayerList[0].PlayerShip.IsInvincible = true);
+            for (int round = 0; round < 3; round++)
+            {
+                Assert.Equal((Arcade.ArcadeRound)round, Arcade.mRound);
+                // The round's "ROUND n" and "READY?" titles go by first, as they do in play.
+                mGame.Frames(300, false);
+                mGame.Run(() => Arcade.mPhaseTimer = limits[round] + TimeSpan.FromSeconds(1));
+                mGame.Frames(2);
+                CapitalShips cap = MasterPoolManager.mSelf.CapitalShip;
+                Assert.True(cap.Alive);
+                Assert.Equal(round == 2, cap is CapitalShipRound3);
+
+                // As when its escorts are down: the fight, drawn, with the boss music.
+                mGame.Run(() => Arcade.mPhase = Arcade.ArcadePhase.Phase3);
+                mGame.Frames(30);
+                Assert.Equal("SpaceIdea3", Globals.mAudioManager.CurrentSong);
+
+                mGame.Run(() => cap.ApplyGeneralDamage(cap.ShieldStrength));
+                for (int i = 0; i < 1200 && Arcade.mRound == (Arcade.ArcadeRound)round; i++)
+                {
+                    mGame.Frames(1, false);
+                }
+                Assert.False(cap.Alive);
+            }
+            Assert.Equal(Arcade.ArcadeRound.Round4, Arcade.mRound);
+            Assert.True(MasterPoolManager.mSelf.SpaceStation.Alive);
+            mGame.Frames(30);
+            Assert.True(MasterPoolManager.mSelf.SpaceStation.Alive);
+        }
+
+        [Fact]
+        public void SurvivalSendsAWaveWheneverNoEnemyIsLeft()
+        {
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                mGame.StartGame(1);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+            Dictionary<int, AiShip> enemies = MasterPoolManager.mSelf.EnemyShipPoolManager.ActiveEnemyShipList;
+            Assert.NotEmpty(enemies);
+
+            mGame.Run(() =>
+            {
+                foreach (AiShip enemy in new List<AiShip>(enemies.Values))
+                {
+                    enemy.ApplyGeneralDamage(enemy.ShieldStrength);
+                }
+            });
+            Assert.Empty(enemies);
+            Assert.True(MasterPoolManager.mSelf.PlayerList[0].Kills > 0);
+
+            // Sooner than the 5 s between waves.
+            for (int i = 0; i < 120 && enemies.Count == 0; i++)
+            {
+                mGame.Frames(1, false);
+            }
+            Assert.NotEmpty(enemies);
+        }
+    }
+}
