@@ -333,9 +333,10 @@ namespace SpaceFighter4.Entities.Ships
 
                     pship.ApplyGeneralDamage(10);
                     pship.IsCollided = true;
-                    // mSectionHit is set only by a hull-sphere hit in CheckCollision. It is -1
-                    // when the player touched the weak point or a turret instead.
-                    Vector3 dir = mBoundingSphereList[mSectionHit].Center - en2.Position;
+                    // mSectionHit is set only by a hull-sphere hit in CheckCollision; before any
+                    // such hit (the player touched the weak point or a turret) it is -1, and the
+                    // push is away from the ship's centre.
+                    Vector3 dir = (mSectionHit < 0 ? Position : mBoundingSphereList[mSectionHit].Center) - en2.Position;
                     dir = Vector3.Normalize(dir) * 500;
                     pship.ApplyForce(-dir);
                     break;
