@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using SpaceFighter4;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.GameModes;
 using SpaceFighter4.Managers;
+using SpaceFighter4.Screens;
 using Xunit;
 
 namespace Game.Tests
@@ -71,6 +75,43 @@ namespace Game.Tests
             Assert.True(MasterPoolManager.mSelf.SpaceStation.Alive);
             mGame.Frames(30);
             Assert.True(MasterPoolManager.mSelf.SpaceStation.Alive);
+        }
+
+        /// <summary>
+        /// The game runs on under the high-score table, so a wreck far past the boundary still
+        /// gets the next wave: placed inside the play area, without hanging the update.
+        /// </summary>
+        [Fact]
+        public async Task AWaveIsPlacedInsideThePlayAreaWhenTheWreckIsFarBeyondIt()
+        {
+            mGame.StartGame(0);
+            Dictionary<int, AiShip> enemies = MasterPoolManager.mSelf.EnemyShipPoolManager.ActiveEnemyShipList;
+            PlayerShip ship = MasterPoolManager.mSelf.PlayerList[0].PlayerShip;
+            mGame.Run(() =>
+            {
+                foreach (AiShip enemy in new List<AiShip>(enemies.Values))
+                {
+                    enemy.ApplyGeneralDamage(enemy.ShieldStrength);
+                }
+                ship.Position = new Vector3(6000f, 0f, 0f);
+                ship.ApplyGeneralDamage(100000);
+            });
+            mGame.Frames(2, false);
+            Assert.IsType<HighScoreScreen>(mGame.Run(() => mGame.TopScreen));
+
+            mGame.Run(() => Arcade.mPhaseTimer = TimeSpan.FromSeconds(Arcade.INTERVAL - 0.01));
+            Task frames = Task.Run(() => mGame.Frames(2, false));
+            bool returned = await Task.WhenAny(frames, Task.Delay(TimeSpan.FromSeconds(20))) == frames;
+            if (!returned)
+            {
+                // Frees a hung placement loop, so the tests after this one can run.
+                ship.Position = Vector3.Zero;
+                await frames;
+            }
+            Assert.True(returned);
+            Assert.NotEmpty(enemies);
+            // The squad's leader stands on the spot picked; its wingmen are offset from it.
+            Assert.True(mGame.Run(() => enemies.Values.Min(e => e.Position.LengthSquared())) <= 22000000f);
         }
 
         [Fact]

@@ -335,10 +335,25 @@ namespace SpaceFighter4.GameModes
             }
         }
 
+        /// <summary>
+        /// The player's ship, or the nearest point of the play area when the ship is beyond it:
+        /// spawns are placed around this, so a spot inside the area always exists.
+        /// </summary>
+        private Vector3 GetSpawnCentre()
+        {
+            Vector3 lCentre = mMasterPool.PlayerList[0].PlayerShip.Position;
+            if (lCentre.LengthSquared() > 22000000f)
+            {
+                lCentre = Vector3.Normalize(lCentre) * 4690f;
+            }
+            return lCentre;
+        }
+
         private Vector3 GetLegalSquadPosition()
         {
             int lRandX; int lRandY; int lRandZ;
             Vector3 lNewPos;
+            Vector3 lCentre = GetSpawnCentre();
 
             do
             {
@@ -346,7 +361,7 @@ namespace SpaceFighter4.GameModes
                 lRandY = mRandom.Next(500, 1000) * (mRandom.NextDouble() < 0.5 ? -1 : 1);
                 lRandZ = mRandom.Next(500, 1000) * (mRandom.NextDouble() < 0.5 ? -1 : 1);
 
-                lNewPos = mMasterPool.PlayerList[0].PlayerShip.Position + new Vector3(lRandX, lRandY, lRandZ);
+                lNewPos = lCentre + new Vector3(lRandX, lRandY, lRandZ);
             } while (lNewPos.LengthSquared() > 22000000f);
 
             return lNewPos;
@@ -356,6 +371,7 @@ namespace SpaceFighter4.GameModes
         {
             int lRandX; int lRandY; int lRandZ;
             Vector3 lNewPos;
+            Vector3 lCentre = GetSpawnCentre();
 
             do
             {
@@ -363,7 +379,7 @@ namespace SpaceFighter4.GameModes
                 lRandY = mRandom.Next(500, 1000) * (mRandom.NextDouble() < 0.5 ? -1 : 1);
                 lRandZ = mRandom.Next(500, 1000) * (mRandom.NextDouble() < 0.5 ? -1 : 1);
 
-                lNewPos = mMasterPool.PlayerList[0].PlayerShip.Position + new Vector3(lRandX, lRandY, lRandZ);
+                lNewPos = lCentre + new Vector3(lRandX, lRandY, lRandZ);
             } while (lNewPos.LengthSquared() > 22000000f);
             
             mMasterPool.SpawnCapitalShip(lNewPos, mRound, mDifficulty);
@@ -377,12 +393,15 @@ namespace SpaceFighter4.GameModes
         {
             Vector3 lNewPos = Vector3.Zero;
             int lRandX; int lRandZ; int lRandY = 0;
+            // The station sits level with its centre: no spot in its area exists more than about 4580 units up or down.
+            Vector3 lCentre = GetSpawnCentre();
+            lCentre.Y = MathHelper.Clamp(lCentre.Y, -4500f, 4500f);
             do
             {
                 lRandX = mRandom.Next(1000, 2000) * (mRandom.NextDouble() < 0.5 ? -1 : 1);
                 lRandZ = mRandom.Next(1000, 2000) * (mRandom.NextDouble() < 0.5 ? -1 : 1);
 
-                lNewPos = mMasterPool.PlayerList[0].PlayerShip.Position + new Vector3(lRandX, lRandY, lRandZ);
+                lNewPos = lCentre + new Vector3(lRandX, lRandY, lRandZ);
             } while (lNewPos.LengthSquared() > 23000000f);
 
             mMasterPool.SpawnSpaceStation(lNewPos, mDifficulty);
