@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J06, J08 and the menus' input rules, on an InputManager of the test's own.
+    /// J08 and the menus' input rules, on an InputManager of the test's own.
     /// </summary>
     [Collection("Game")]
     public class InputManagerTests
@@ -52,25 +52,6 @@ namespace Game.Tests
             Assert.True(input.AllowUpdate(At(1350), 100));
             input.buttonReleased = true;
             Assert.True(input.AllowUpdate(At(1351)));
-        }
-
-        [Fact]
-        public void PitchFollowsTheInvertSetting()
-        {
-            InputManager input = new InputManager();
-            mGame.Hold(Keys.Up);
-            try
-            {
-                mGame.Run(() => input.StartUpdate());
-                input.yInvert = 1;
-                Assert.Equal(1f, input.Pitch());
-                input.yInvert = -1;
-                Assert.Equal(-1f, input.Pitch());
-            }
-            finally
-            {
-                mGame.Release(Keys.Up);
-            }
         }
 
         [Fact]

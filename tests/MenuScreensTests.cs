@@ -61,6 +61,30 @@ namespace Game.Tests
             Assert.Equal(changed, saved.MusicVolume);
         }
 
+        /// <summary>
+        /// The flight controls follow Invert Y Axis from the moment the row changes.
+        /// </summary>
+        [Fact]
+        public void InvertYAxisTurnsThePitchAtOnce()
+        {
+            mGame.ShowMenu();
+            mGame.Press(Keys.Down);
+            mGame.Press(Keys.Enter);
+            mGame.Press(Keys.Left);
+            bool invert = Globals.mStorageManager.InvertYAxis;
+            mGame.Press(Keys.Escape);
+            mGame.Hold(Keys.Up);
+            try
+            {
+                mGame.Frames(1);
+                Assert.Equal(invert ? -1f : 1f, mGame.Run(() => Globals.mInputManager.Pitch()));
+            }
+            finally
+            {
+                mGame.Release(Keys.Up);
+            }
+        }
+
         [Fact]
         public void CreditsRunUntilCancelledAndF11TogglesFullScreen()
         {

@@ -47,7 +47,7 @@ namespace SpaceFighter4.Managers
         private PlayerScore mLastHighScore;
 
         // game save properties
-        public bool InvertYAxis { get { return mGameData.mInvertYAxis; } set { mGameData.mInvertYAxis = value; } }
+        public bool InvertYAxis { get { return mGameData.mInvertYAxis; } set { mGameData.mInvertYAxis = value; Globals.mInputManager.yInvert = value ? -1 : 1; } }
         public bool HelpTipsEnabled { get { return mGameData.mHelpTipsEnabled; } set { mGameData.mHelpTipsEnabled = value; } }
         public bool RumbleEnabled { get { return mGameData.mRumbleEnabled; } set { mGameData.mRumbleEnabled = value; } }
         public int MusicVolume { get { return mGameData.mMusicVolume; } set { mGameData.mMusicVolume = value; } }
