@@ -335,20 +335,6 @@ namespace SpaceFighter4.GameModes
             }
         }
 
-        /// <summary>
-        /// The player's ship, or the nearest point of the play area when the ship is beyond it:
-        /// spawns are placed around this, so a spot inside the area always exists.
-        /// </summary>
-        private Vector3 GetSpawnCentre()
-        {
-            Vector3 lCentre = mMasterPool.PlayerList[0].PlayerShip.Position;
-            if (lCentre.LengthSquared() > 22000000f)
-            {
-                lCentre = Vector3.Normalize(lCentre) * 4690f;
-            }
-            return lCentre;
-        }
-
         private Vector3 GetLegalSquadPosition()
         {
             int lRandX; int lRandY; int lRandZ;

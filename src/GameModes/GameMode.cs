@@ -136,6 +136,20 @@ namespace SpaceFighter4.GameModes
         }
 
         /// <summary>
+        /// The player's ship, or the nearest point of the play area when the ship is beyond it:
+        /// spawns are placed around this, so a spot inside the area always exists.
+        /// </summary>
+        protected Vector3 GetSpawnCentre()
+        {
+            Vector3 lCentre = mMasterPool.PlayerList[0].PlayerShip.Position;
+            if (lCentre.LengthSquared() > 22000000f)
+            {
+                lCentre = Vector3.Normalize(lCentre) * 4690f;
+            }
+            return lCentre;
+        }
+
+        /// <summary>
         /// Function that initializes the game.
         /// </summary>
         /// <param name="model"></param>

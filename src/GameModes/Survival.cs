@@ -101,16 +101,12 @@ namespace SpaceFighter4.GameModes
                 //Reroll until the spawn point lies inside the play area
                 int randX, randY, randZ;
                 Vector3 randVector;
-                // Around the player, or the nearest point of the play area when the player is beyond it.
-                Vector3 centre = mMasterPool.PlayerList[0].PlayerShip.Position;
-                if (centre.LengthSquared() > 2.2e+07f)
-                {
-                    centre = Vector3.Normalize(centre) * 4690f;
-                }
+                Vector3 centre = GetSpawnCentre();
                 do
                 {
                     // Each axis gets 500 to 999 units with a random sign, so a wave never spawns
-                    // closer than 500 units per axis to that point.
+                    // closer than 500 units per axis to the player (or to the
+                    // nearest point of the play area when the player is beyond it).
                     randX = (mRandom.Next(500, 1000) * ((mRandom.NextDouble() < .5) ? -1 : 1));
                     randY = (mRandom.Next(500, 1000) * ((mRandom.NextDouble() < .5) ? -1 : 1));
                     randZ = (mRandom.Next(500, 1000) * ((mRandom.NextDouble() < .5) ? -1 : 1));
