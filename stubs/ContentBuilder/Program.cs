@@ -206,7 +206,7 @@ namespace ContentBuilder
 
         /// <summary>
         /// A song is the path of its .ogg file relative to the .xnb, and its length; the .ogg (a file
-        /// of the content sources, one second long) is copied to the same place in the output.
+        /// of the content sources, five minutes of silence) is copied to the same place in the output.
         /// </summary>
         private static void WriteSong(string path, string ogg)
         {
@@ -221,7 +221,7 @@ namespace ContentBuilder
                 writer.Write7BitEncodedInt(1);
                 writer.Write(relative);
                 writer.Write7BitEncodedInt(2);
-                writer.Write(1000);
+                writer.Write(300000);
             });
         }
 
