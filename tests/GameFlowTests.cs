@@ -32,6 +32,33 @@ namespace Game.Tests
             Assert.True(mGame.MenuAfterStorageLoad);
         }
 
+        /// <summary>
+        /// A reload asked for while the Guide is open waits for it to close, then finishes, and the
+        /// menu takes input again.
+        /// </summary>
+        [Fact]
+        public void StorageReloadAskedForUnderTheGuideFinishesOnceItCloses()
+        {
+            mGame.ShowMenu();
+            mGame.Run(() =>
+            {
+                Guide.BeginShowKeyboardInput(PlayerIndex.One, "", "", "", null, null);
+                Globals.mStorageManager.OnDeviceChanged(null, System.EventArgs.Empty);
+            });
+            mGame.Frames(2);
+            Assert.False(Globals.mStorageManager.HasLoadedData);
+
+            MethodInfo type = typeof(GameWindow).GetMethod("OnTextInput", BindingFlags.NonPublic | BindingFlags.Instance);
+            mGame.Run(() => type.Invoke(mGame.Game.Window, new object[] { new TextInputEventArgs((char)27, Keys.Escape) }));
+            mGame.Frames(2);
+            Assert.False(Guide.IsVisible);
+            Assert.True(Globals.mStorageManager.HasLoadedData);
+            mGame.Press(Keys.Down);
+            mGame.Press(Keys.Enter);
+            Assert.IsType<OptionsScreen>(mGame.Run(() => mGame.TopScreen));
+            mGame.ShowMenu();
+        }
+
         [Fact]
         public void MenuStartsArcadeAndSurvivalOnlyOutsideTrial()
         {

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using SpaceFighter4;
+using SpaceFighter4.Entities.BossSpaceStation;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.GameModes;
 using SpaceFighter4.Managers;
@@ -145,6 +147,54 @@ namespace Game.Tests
                 mGame.Frames(1, false);
             }
             Assert.NotEmpty(enemies);
+
+            // From 300 s on, Commanders are among the classes a wave can be.
+            GameMode survival = mGame.Run(() => (GameMode)typeof(GameScreen)
+                .GetField("mGameMode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mGame.TopScreen));
+            mGame.Run(() => typeof(GameMode).GetField("elapsedGameTime", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(survival, TimeSpan.FromSeconds(301)));
+            HashSet<EnemyClass> classes = new HashSet<EnemyClass>();
+            for (int wave = 0; wave < 60; wave++)
+            {
+                mGame.Run(() =>
+                {
+                    foreach (AiShip enemy in new List<AiShip>(enemies.Values))
+                    {
+                        enemy.ApplyGeneralDamage(enemy.ShieldStrength);
+                    }
+                });
+                mGame.Frames(1, false);
+                classes.UnionWith(mGame.Run(() => enemies.Values.Select(e => e.Class).ToList()));
+            }
+            Assert.Contains(EnemyClass.Commander, classes);
+        }
+
+        /// <summary>
+        /// Each loop spawns the destroyed station again at the next difficulty: its pieces' shields
+        /// are their own times that difficulty.
+        /// </summary>
+        [Fact]
+        public void TheStationSpawnedAgainScalesItsOwnShieldsByTheDifficulty()
+        {
+            mGame.Run(() =>
+            {
+                Globals.mCurrentGameState = GameState.Arcade;
+                new Arcade(1, "Models\\SkyBox", "Textures\\SkyBox");
+                SpaceStation station = MasterPoolManager.mSelf.SpaceStation;
+                Func<string, object> piece = name => typeof(SpaceStation)
+                    .GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station);
+                List<RingSection> sections = ((StationRing)piece("mOuterRing")).Sections
+                    .Concat(((StationRing)piece("mInnerRing")).Sections).ToList();
+                MethodInfo damage = typeof(RingSection).GetMethod("ApplyDamage", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int difficulty = 1; difficulty <= 3; difficulty++)
+                {
+                    // Each section dies, as through its weak point, before the next spawn.
+                    sections.ForEach(section => damage.Invoke(section, new object[] { 100000 }));
+                    MasterPoolManager.mSelf.SpawnSpaceStation(new Vector3(0, 0, -2000), difficulty);
+                }
+                Assert.All(sections, section => Assert.Equal(3000 * 3, section.MaxShieldStrength));
+                Assert.Equal(3000 * 3, ((StationPillar)piece("mLowerPillar")).MaxShieldStrength);
+            });
         }
     }
 }

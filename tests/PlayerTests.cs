@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SpaceFighter4;
@@ -47,7 +49,51 @@ namespace Game.Tests
             });
             Assert.Equal(1, player.Kills);
             Assert.Equal(50 + 50 * 2, player.Score);
+
+            // The pool hands the same ship out again: it fires from its model's one cannon only.
+            int cannons = mFixture.Run(() =>
+            {
+                MasterPoolManager.mSelf.SpawnEnemies(1, new Vector3(0, 0, -1000), EnemyClass.Heavy);
+                AiShip again = MasterPoolManager.mSelf.EnemyShipPoolManager.ActiveEnemyShipList.Values.First();
+                return ((List<Matrix>)typeof(Ship).GetField("mCannonLocations", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(again)).Count;
+            });
+            Assert.Equal(1, cannons);
             mFixture.ShowMenu();
+        }
+
+        /// <summary>
+        /// J21: cycling targets with every enemy beyond lock range keeps the lock it has.
+        /// </summary>
+        [Fact]
+        public void CyclingTargetsWithNoEnemyInRangeKeepsTheLock()
+        {
+            PlayerShip ship = StartArcade().PlayerShip;
+            bool tips = Globals.mStorageManager.HelpTipsEnabled;
+            AiShip target = mFixture.Run(() =>
+            {
+                Globals.mStorageManager.HelpTipsEnabled = false;
+                MasterPoolManager.mSelf.SpawnEnemies(1, ship.Position + ship.Direction * 30000, EnemyClass.Scout);
+                foreach (AiShip enemy in MasterPoolManager.mSelf.EnemyShipPoolManager.ActiveEnemyShipList.Values)
+                {
+                    enemy.Position = ship.Position + ship.Direction * 30000;
+                }
+                // Targeting the nearest finds none in range; the lock is then set by hand.
+                ship.TargetLock.TargetNearest(ship.Position, ship.Direction);
+                ship.TargetLock.TargetShip = MasterPoolManager.mSelf.EnemyShipPoolManager.ActiveEnemyShipList.Values.First();
+                return ship.TargetLock.TargetShip;
+            });
+            try
+            {
+                mFixture.Press(Keys.R);
+                mFixture.Press(Keys.F);
+                Assert.Same(target, mFixture.Run(() => ship.TargetLock.TargetShip));
+            }
+            finally
+            {
+                Globals.mStorageManager.HelpTipsEnabled = tips;
+                mFixture.ShowMenu();
+            }
         }
 
         [Fact]

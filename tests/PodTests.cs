@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SpaceFighter4;
+using SpaceFighter4.Entities;
+using SpaceFighter4.Entities.BossSpaceStation;
 using SpaceFighter4.Entities.Pods;
 using SpaceFighter4.Entities.Ships;
 using SpaceFighter4.GameModes;
+using SpaceFighter4.Graphics;
 using SpaceFighter4.Managers;
 using SpaceFighter4.Screens;
 using Xunit;
@@ -83,6 +87,15 @@ namespace Game.Tests
             Ship.FirePod(type);
             Assert.False(pod.AttachedToShip());
             return pod;
+        }
+
+        /// <summary>
+        /// A player's laser fired from the point at towards the other.
+        /// </summary>
+        private Laser Shoot(Vector3 at, Vector3 towards)
+        {
+            LaserPoolManager.SpawnNext(Matrix.CreateTranslation(at), Matrix.Identity, ENTITY_TYPE.PlayerShip, towards, Vector3.Zero);
+            return World.LaserPoolManager.ActiveLaserList.Values.First(l => l.Position == at);
         }
 
         [Fact]
@@ -196,6 +209,11 @@ namespace Game.Tests
                 Assert.True(Until(() => !slow.Alive, 1100));
                 Assert.False(near.Disabled);
 
+                // Taken again from its pool, it holds only the ships around its new target.
+                Assert.Same(slow, Fire(POD_TYPE.SLOW, far));
+                Assert.True(Until(() => far.Disabled));
+                Assert.False(near.Disabled);
+
                 // Gravity: pulls the ships around it towards its centre.
                 AiShip pulled = Enemy(near.Position + Ship.Up * 600);
                 BasePod gravity = Fire(POD_TYPE.GRAVITY, near);
@@ -212,6 +230,65 @@ namespace Game.Tests
                 Vector3 start = again.Position;
                 Until(() => false, 5);
                 Assert.NotEqual(start, again.Position);
+            });
+        }
+
+        [Fact]
+        public void PlayerLasersShootDownPodsAimedAtACapitalShipOnlyWhereTheyMeet()
+        {
+            mFixture.Run(() =>
+            {
+                NewWorld();
+                World.SpawnCapitalShip(Ship.Position + Ship.Direction * 3000, Arcade.ArcadeRound.Round1, 1);
+                BasePod missile = Fire(POD_TYPE.WEAPON, World.CapitalShip);
+
+                Assert.False(Shoot(missile.Position + Ship.Right * 40, missile.Position + Ship.Right * 1000).CheckCollision(missile));
+                Assert.True(Shoot(missile.Position, missile.Position + Ship.Right * 1000).CheckCollision(missile));
+            });
+        }
+
+        /// <summary>
+        /// J40's core: an immobilizer on the lower pillar's weak point pushes it out and opens 20 s
+        /// in which lasers on the weak point hurt it; a second one starts the 20 s again.
+        /// </summary>
+        [Fact]
+        public void ImmobilizerOnTheCoresWeakPointOpensItToLasersForTwentySeconds()
+        {
+            mFixture.Run(() =>
+            {
+                NewWorld();
+                SpaceStation station = World.SpaceStation;
+                World.SpawnSpaceStation(Ship.Position + Ship.Direction * 1500, 1);
+                StationPillar pillar = (StationPillar)typeof(SpaceStation)
+                    .GetField("mLowerPillar", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station);
+                // As when the inner ring falls.
+                typeof(SpaceStation).GetField("mCurrentPhase", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(station, SpaceStationPhase.Core);
+                pillar.EnableWeakPoint();
+                pillar.MovePillar(1.0f, 150.0f);
+
+                BasePod slow = Fire(POD_TYPE.SLOW, pillar);
+                Assert.True(Until(() => !slow.Alive));
+                AnimatedSprite held = pillar.DisabledSprite;
+                Until(() => false, 200);
+
+                // A laser on the body only, then one on the weak point.
+                int shield = pillar.ShieldStrength;
+                Laser body = Shoot((pillar.BroadPhaseBox.Min + pillar.BroadPhaseBox.Max) / 2, pillar.Position + Ship.Right * 5000);
+                Assert.True(Until(() => !body.Alive, 4));
+                Assert.Equal(shield, pillar.ShieldStrength);
+                Laser weak = Shoot(pillar.WeakPoint.Center, pillar.Position + Ship.Right * 5000);
+                Assert.True(Until(() => !weak.Alive, 4));
+                Assert.Equal(shield - 1, pillar.ShieldStrength);
+
+                Until(() => false, 720);
+                slow = Fire(POD_TYPE.SLOW, pillar);
+                Assert.True(Until(() => !slow.Alive));
+                Assert.Equal(0, held.TotalFrames);
+                Until(() => false, 600);
+                weak = Shoot(pillar.WeakPoint.Center, pillar.Position + Ship.Right * 5000);
+                Assert.True(Until(() => !weak.Alive, 4));
+                Assert.Equal(shield - 2, pillar.ShieldStrength);
             });
         }
 

@@ -98,6 +98,24 @@ namespace Game.Tests
             Assert.Equal(1, Globals.mInputManager.yInvert);
         }
 
+        /// <summary>
+        /// A save made while a reload after a device change waits for its device leaves that
+        /// reload to finish.
+        /// </summary>
+        [Fact]
+        public void SavingWhileAReloadIsPendingLetsTheReloadFinish()
+        {
+            StorageManager storage = Loaded();
+            storage.MusicVolume = 4;
+            storage.OnDeviceChanged(null, EventArgs.Empty);
+            storage.BeginReloadIfNeeded();
+            Assert.False(storage.HasLoadedData);
+            storage.Flush();
+            storage.Update();
+            Assert.True(storage.HasLoadedData);
+            Assert.Equal(4, storage.MusicVolume);
+        }
+
         [Fact]
         public void MissingOrBrokenSaveGivesDefaults()
         {

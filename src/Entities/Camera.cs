@@ -72,9 +72,7 @@ namespace SpaceFighter4.Entities
         {
             get
             {
-                // Reading LookAt advances the smoothing again, so UpdateMatrices steps the look
-                // target twice per Update call.
-                UpdateWorldPositions();
+                // Only Update advances the smoothing, once per call; reading LookAt does not.
                 return mLookAt;
             }
         }

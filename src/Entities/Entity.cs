@@ -477,12 +477,13 @@ namespace SpaceFighter4.Entities
         //Rebuild the BoundingSphere(s) of the entity
         protected virtual void GenerateBoundingSpheres()
         {
+            this.mBoundingSphere = mModel.Meshes[0].BoundingSphere;
             foreach (ModelMesh mesh in mModel.Meshes)
             {
 
-                // Each mesh overwrites the previous one, so only the last mesh's sphere is kept,
-                // in unscaled model space.
-                this.mBoundingSphere = mesh.BoundingSphere;
+                // Each mesh's sphere is merged in, so the sphere encloses every mesh, in unscaled
+                // model space.
+                this.mBoundingSphere = BoundingSphere.CreateMerged(this.mBoundingSphere, mesh.BoundingSphere);
 
             }
         }
@@ -604,11 +605,11 @@ namespace SpaceFighter4.Entities
             mtd1 *= overlap * .5f;
             mtd2 *= overlap * .5f;
 
-            // Each entity receives the vector pointing toward the other, and moves go through
+            // Each entity receives the vector pointing away from the other, and moves go through
             // Position, so an immovable entity stays put while the other still moves only half the
             // overlap.
-            en1.Position += mtd2;
-            en2.Position += mtd1;
+            en1.Position += mtd1;
+            en2.Position += mtd2;
             en2.UpdateWorldMatrix();
             en1.UpdateWorldMatrix();
         }

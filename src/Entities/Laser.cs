@@ -145,13 +145,13 @@ namespace SpaceFighter4.Entities
 
         public override bool CheckCollision(Entity otherEntity)
         {
-            // For pods, the result depends only on the pod's target ship being a Turret or
-            // CapitalShips, not on the spheres meeting.
+            // A pod can only be hit while its target ship is a Turret or CapitalShips, and only
+            // where the spheres meet.
             if (otherEntity.EntityType == ENTITY_TYPE.Pod)
             {
                 if ((otherEntity as BasePod).TargetShip is Turret ||
                         (otherEntity as BasePod).TargetShip is CapitalShips)
-                    return true;
+                    return mBoundingSphere.Intersects(otherEntity.BoundingSphere);
                 else return false;
             }
             else if (mParentType != otherEntity.EntityType)

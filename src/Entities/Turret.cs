@@ -99,10 +99,10 @@ namespace SpaceFighter4.Entities
                                     {
                                         Direction = Vector3.Lerp(Direction, Vector3.Normalize(LeadTarget(mPod) - Position), mTurnSpeed);
                                         mTargetPod = mPod;
+                                        // The search stops at the first matching pod inside the
+                                        // arc; pods outside it are passed over.
+                                        break;
                                     }
-                                    // The search stops at the first matching pod even if it lies
-                                    // outside the arc, so only that pod is ever tried.
-                                    break;
                                 }
                             }
                         }

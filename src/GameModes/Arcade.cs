@@ -397,7 +397,7 @@ namespace SpaceFighter4.GameModes
         {
             if (mPhaseTimer.Seconds % mSpawnInterval == 0)
             {
-                if (mPhaseTimer.Subtract(mLastSpawnTime).Seconds > 1 && mMasterPool.EnemyShipPoolManager.ActiveEnemyShipList.Count < maxEnemies)
+                if (mPhaseTimer.Subtract(mLastSpawnTime).TotalSeconds > 1 && mMasterPool.EnemyShipPoolManager.ActiveEnemyShipList.Count < maxEnemies)
                 {
                     mLastSpawnTime = mPhaseTimer;
                     EnemyClass lRandomClass = (EnemyClass)mRandom.Next(mEligibleEnemyType);

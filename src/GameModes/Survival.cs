@@ -142,7 +142,7 @@ namespace SpaceFighter4.GameModes
                         mEnemyCommandMsg = false;
                     }
 
-                    mEligibleEnemyType = (int)Managers.EnemyClass.Commander;
+                    mEligibleEnemyType = (int)Managers.EnemyClass.Commander + 1;
                 }
                 else if (elapsedMilliseconds > EnemyHeavyEligible)
                 {
@@ -152,7 +152,7 @@ namespace SpaceFighter4.GameModes
                             "Enemy Bombers Arriving", Color.White, "enemyHeavy", 5000,0);
                         mEnemyHeavyMsg = false;
                     }
-                    mEligibleEnemyType = (int)Managers.EnemyClass.Heavy;
+                    mEligibleEnemyType = (int)Managers.EnemyClass.Heavy + 1;
                 }
                 else if (elapsedMilliseconds > EnemyFighterEligible)
                 {
@@ -162,7 +162,7 @@ namespace SpaceFighter4.GameModes
                             "Enemy Interceptors Arriving", Color.White, "enemyFighter", 5000,0);
                         mEnemyFighterMsg = false;
                     }
-                    mEligibleEnemyType = (int)Managers.EnemyClass.Fighter;
+                    mEligibleEnemyType = (int)Managers.EnemyClass.Fighter + 1;
                 }
                 else if (mEnemyScoutMsg)
                 {
@@ -171,7 +171,8 @@ namespace SpaceFighter4.GameModes
                     mEnemyScoutMsg = false;
                 }
 
-                //generate random enemy type and spawn them
+                //generate random enemy type and spawn them; mEligibleEnemyType counts the classes
+                //from Scout up that may come, since the upper bound of Next is exclusive
                 Managers.EnemyClass mEnemyType = (Managers.EnemyClass)mRandom.Next(mEligibleEnemyType);
 
                 mMasterPool.SpawnEnemies(mNumberEnemies, randVector, mEnemyType);

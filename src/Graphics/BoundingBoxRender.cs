@@ -48,9 +48,8 @@ namespace SpaceFighter4.Graphics
                 verts[i].Color = color;
             }
 
-            // A new VertexBuffer is created and bound on every call. The draw below passes verts
-            // directly as user primitives and does not read from this buffer.
-            vertBuffer = new VertexBuffer(graphicsDevice, typeof(VertexPositionColor), verts.Length, BufferUsage.None);
+            // The one VertexBuffer made in InitializeGraphics is refilled and bound on every call.
+            // The draw below passes verts directly as user primitives and does not read from it.
             vertBuffer.SetData<VertexPositionColor>(verts);
             graphicsDevice.SetVertexBuffer(vertBuffer);
 
@@ -80,9 +79,8 @@ namespace SpaceFighter4.Graphics
         {
             effect = new BasicEffect(graphicsDevice);
             effect.LightingEnabled = false;
-            // Vertex colours are off, so the color argument written into verts does not change the
-            // lines; they draw in the effect's diffuse colour.
-            effect.VertexColorEnabled = false;
+            // Vertex colours are on, so the lines draw in the color argument written into verts.
+            effect.VertexColorEnabled = true;
 
             verts = new VertexPositionColor[8];
 
@@ -90,6 +88,7 @@ namespace SpaceFighter4.Graphics
             {
                 verts[i] = new VertexPositionColor();
             }
+            vertBuffer = new VertexBuffer(graphicsDevice, typeof(VertexPositionColor), verts.Length, BufferUsage.None);
         }
     }
 }

@@ -26,13 +26,18 @@ namespace SpaceFighter4.Graphics {
 
             int i = 0;
             float inc = MathHelper.TwoPi / sphereResolution;
-            for (float t = 0.0f; t <= MathHelper.TwoPi; t += inc) {
+            // The angle is counted in steps, not accumulated, so rounding never adds or drops a
+            // vertex.
+            for (int step = 0; step <= sphereResolution; step++) {
+                float t = step * inc;
                 verts[i++] = new VertexPositionColor(new Vector3((float)Math.Cos(t), (float)Math.Sin(t), 0.0f), Color.White);
             }
-            for (float t = 0.0f; t <= MathHelper.TwoPi; t += inc) {
+            for (int step = 0; step <= sphereResolution; step++) {
+                float t = step * inc;
                 verts[i++] = new VertexPositionColor(new Vector3((float)Math.Cos(t), 0.0f, (float)Math.Sin(t)), Color.White);
             }
-            for (float t = 0.0f; t <= MathHelper.TwoPi; t += inc) {
+            for (int step = 0; step <= sphereResolution; step++) {
+                float t = step * inc;
                 verts[i++] = new VertexPositionColor(new Vector3(0.0f, (float)Math.Cos(t), (float)Math.Sin(t)), Color.White);
             }
 
@@ -62,12 +67,12 @@ namespace SpaceFighter4.Graphics {
                 // circle.
                 graphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, 0, sphereResolution);
 
-                effectPass.Apply();
                 effect.DiffuseColor = xzColor.ToVector3();
+                effectPass.Apply();
                 graphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, sphereResolution + 1, sphereResolution);
 
-                effectPass.Apply();
                 effect.DiffuseColor = yzColor.ToVector3();
+                effectPass.Apply();
                 graphicsDevice.DrawPrimitives(PrimitiveType.LineStrip, (sphereResolution + 1) * 2, sphereResolution);
 
                 effectPass.Apply();

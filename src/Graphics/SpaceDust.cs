@@ -51,9 +51,9 @@ namespace SpaceFighter4.Graphics
 			// pixels.
 			Vector3 screenPos = Vector3.Transform(mPosition, Globals.mView * mInvertY);
 			Vector2 pos2d = new Vector2(screenPos.X, screenPos.Y);
-			// The view-space Z is passed as the sprite layer depth, which SpriteBatch only honours
-			// under a depth-sorted sort mode and expects in the 0 to 1 range.
-			spriteBatch.Draw(mTexture, pos2d, null, Color.White, 0f, mSpriteOrigin, 0.025f, SpriteEffects.None, screenPos.Z);
+			// The view-space Z, clamped to the 0 to 1 range that SpriteBatch draws, is passed as the
+			// sprite layer depth, which SpriteBatch only honours under a depth-sorted sort mode.
+			spriteBatch.Draw(mTexture, pos2d, null, Color.White, 0f, mSpriteOrigin, 0.025f, SpriteEffects.None, MathHelper.Clamp(screenPos.Z, 0f, 1f));
 
 		}
 		#endregion

@@ -253,6 +253,12 @@ namespace SpaceFighter4.Managers
         /// </summary>
         public void Update()
         {
+            // A load requested while the Guide was visible shows its selector once it has closed.
+            if (mLoadRequested && mSelectorResult == null)
+            {
+                ChooseStorageDevice();
+            }
+
             // If we've requested a storage device, and one is available,
             // get storage device and load game level.
             if (mLoadRequested && mSelectorResult != null && mSelectorResult.IsCompleted)
@@ -347,7 +353,7 @@ namespace SpaceFighter4.Managers
             if (!Guide.IsVisible)
             {
                 // The selector cannot open while the Guide is visible; with a null result Update
-                // never finishes the load, leaving mLoadRequested set.
+                // asks again until it can.
                 mSelectorResult = StorageDevice.BeginShowSelector(null, null);
             }
             else
@@ -367,12 +373,13 @@ namespace SpaceFighter4.Managers
         {
             mDevice = _device;
 
-            // Open a storage container.
-            mSelectorResult = mDevice.BeginOpenContainer(mStorageName, null, null);
+            // Open a storage container. Its result is kept apart from mSelectorResult, which a
+            // pending load still needs.
+            IAsyncResult result = mDevice.BeginOpenContainer(mStorageName, null, null);
             // Waits here for the container, blocking the calling thread until it opens.
-            mSelectorResult.AsyncWaitHandle.WaitOne();
-            StorageContainer container = mDevice.EndOpenContainer(mSelectorResult);
-            mSelectorResult.AsyncWaitHandle.Close();
+            result.AsyncWaitHandle.WaitOne();
+            StorageContainer container = mDevice.EndOpenContainer(result);
+            result.AsyncWaitHandle.Close();
 
             // Check to see whether the save exists.
             if (container.FileExists(mSaveFileName))

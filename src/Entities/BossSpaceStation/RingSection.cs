@@ -34,6 +34,8 @@ namespace SpaceFighter4.Entities.BossSpaceStation
 
         private int mTurretHit = -1;
 
+        private int mMaxHp;
+
         private Vector3 mBroadPhasePos = Vector3.Zero;
 
         private List<Vector3> mOriginalBodyBoxLocations = new List<Vector3>();
@@ -52,6 +54,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
             LargeType type, int maxHp) : base(-9000)
         {
             mType = type;
+            mMaxHp = maxHp;
             mMaxShieldStrength = maxHp;
             mMaxShieldStrengthInverted = 1.0f / mMaxShieldStrength;
             mCurrentShieldStrength = mMaxShieldStrength;
@@ -102,10 +105,10 @@ namespace SpaceFighter4.Entities.BossSpaceStation
             mPosition = pos;
             mWeakPointEnabled = false;
             mWeakPointHit = false;
-            // The shield is scaled by difficulty from the current maximum. For example, maxHp 100
-            // at difficulty 3 gives 300. The inverted value must be recomputed with it, and
-            // difficulty 0 would make it infinite.
-            mMaxShieldStrength = mMaxShieldStrength*difficulty;
+            // The shield is scaled by difficulty from the constructor's maxHp, so respawns do not
+            // compound. For example, maxHp 100 at difficulty 3 gives 300. The inverted value must
+            // be recomputed with it, and difficulty 0 would make it infinite.
+            mMaxShieldStrength = mMaxHp*difficulty;
             mMaxShieldStrengthInverted = 1.0f / mMaxShieldStrength;
             mCurrentShieldStrength = mMaxShieldStrength;
             // The first player's ship is always the charging target.

@@ -24,6 +24,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
         private Vector3 mBroadPhasePos = Vector3.Zero;
         private int mTurretHit = -1;
         private bool mWeakPointEnable;
+        private int mMaxHp;
 
         private bool mHitBySlowPod;
         private bool mStartSlowEffect;
@@ -48,6 +49,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
             : base(-9999)
         {
             mType = type;
+            mMaxHp = maxHp;
             mMaxShieldStrength = maxHp;
             mMaxShieldStrengthInverted = 1f / mMaxShieldStrength;
             mCurrentShieldStrength = mMaxShieldStrength;
@@ -94,9 +96,10 @@ namespace SpaceFighter4.Entities.BossSpaceStation
             mWeakPointHit = false;
             mHitBySlowPod = false;
             mStartSlowEffect = false;
-            // Hit points scale with difficulty; for example, a maxHp of 500 at difficulty 3 gives
-            // 1500. The inverse and the current value are then refreshed from the scaled maximum.
-            mMaxShieldStrength = mMaxShieldStrength * difficulty;
+            // Hit points scale with difficulty from the constructor's maxHp, so respawns do not
+            // compound; for example, a maxHp of 500 at difficulty 3 gives 1500. The inverse and
+            // the current value are then refreshed from the scaled maximum.
+            mMaxShieldStrength = mMaxHp * difficulty;
             mMaxShieldStrengthInverted = 1f / mMaxShieldStrength;
             mCurrentShieldStrength = mMaxShieldStrength;
             mDistanceToMove = 0f;
@@ -266,6 +269,9 @@ namespace SpaceFighter4.Entities.BossSpaceStation
 
         public override bool CheckCollision(Entity ent)
         {
+            // Each check records its own weak-point hit, so an earlier one is not read again by
+            // Collide or by the station.
+            mWeakPointHit = false;
             if (mIsAlive)
             {
                 if (mType == LargeType.UpperPillar)
@@ -409,8 +415,15 @@ namespace SpaceFighter4.Entities.BossSpaceStation
 
                             case POD_TYPE.SLOW:
                                 {
+                                    // A pod that lands while an earlier one still holds the pillar
+                                    // ends that one's sprite, and the 20 seconds start again.
+                                    if (mHitBySlowPod)
+                                    {
+                                        DisabledSprite.TotalFrames = 0;
+                                    }
                                     mHitBySlowPod = true;
                                     mStartSlowEffect = false;
+                                    mCurrentElapsedTime = TimeSpan.Zero;
 
                                     // The thrust is forced positive so Y decreases. The distance
                                     // is 150 minus how far the pillar already sits below its spawn

@@ -37,7 +37,7 @@ namespace SpaceFighter4.Entities.BossSpaceStation
             float startAngle = 0.0f;
 
             //Convert degrees to radinas
-            float convert = 0.017467255f;
+            float convert = MathHelper.Pi / 180.0f;
 
             for (int i = 0; i < numSections; ++i)
             {

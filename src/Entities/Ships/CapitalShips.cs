@@ -95,7 +95,7 @@ namespace SpaceFighter4.Entities.Ships
                     case ArcadePhase.Phase3:
                         // Phase 3 picks the behaviour by round: rounds 1 and 3 attack, round 2
                         // uses the fast state. Any other phase leaves the state unchanged.
-                        if (ArcadeRound.Round1 == mRound || ArcadeRound.Round3 == GameModes.Arcade.mRound)
+                        if (ArcadeRound.Round1 == mRound || ArcadeRound.Round3 == mRound)
                         {
                             ChangeState(mAttackState);
                         }
@@ -665,7 +665,7 @@ namespace SpaceFighter4.Entities.Ships
                             // parallel headings has zero length, and normalizing it gives NaN.
                             ship.mTurnDirection = Vector3.Normalize(Vector3.Cross(ship.Direction, ship.mCurrentTargetShip.Direction));
 
-                            if (ArcadeRound.Round1 == GameModes.Arcade.mRound)
+                            if (ArcadeRound.Round1 == ship.mRound)
                             {
                                 foreach (var kvp in ship.mChargingEnergyBalls)
                                 {

@@ -87,8 +87,8 @@ namespace SpaceFighter4.Entities.Ships
             mCurrentState.Update(this, gameTime);
 
             // Any hit-shake still pending is dropped when leaving normal flight, so it never
-            // resumes after a maneuver or collision.
-            if (!(mCurrentState is NormalState)) { Shot = false; }
+            // resumes after a maneuver or collision, and the next one starts from full strength.
+            if (!(mCurrentState is NormalState)) { Shot = false; ShakeStrength = 5; }
 
             // Update the 3D sound listener to match the player
             Globals.mListenerWorld.Translation = Position;

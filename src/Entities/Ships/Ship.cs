@@ -148,7 +148,7 @@ namespace SpaceFighter4.Entities.Ships
         public int MaxShieldStrength
         {
             get { return mMaxShieldStrength; }
-            set { mMaxShieldStrength = value; }
+            set { mMaxShieldStrength = value; mMaxShieldStrengthInverted = 1.0f / mMaxShieldStrength; }
         }
 
         public bool IsDead
@@ -265,8 +265,8 @@ namespace SpaceFighter4.Entities.Ships
             // loop below sizes itself from it.
             SetLocators();
 
-            //populate our trail cache list
-            for (int i = 0; i < 4; ++i)
+            //populate our trail cache list, one trail for each engine and at least four
+            for (int i = 0; i < Math.Max(4, mLocEngine.Count); ++i)
             {
                 mCachedEngineTrails.Add(new EngineTrail());
             }
@@ -419,9 +419,14 @@ namespace SpaceFighter4.Entities.Ships
 
             UpdateWorldMatrix();
 
-            // The laser and engine lists are rebuilt so SetLocators does not add a second copy of
-            // them.
+            // The pod mount, laser, cannon and engine lists are rebuilt so SetLocators does not
+            // add a second copy of them.
+            mPodsEngine = new List<Matrix>();
+            mPodsWeapon = new List<Matrix>();
+            mPodsShield = new List<Matrix>();
+            mPodsSpec = new List<Matrix>();
             mLocLaser = new List<Matrix>();
+            mCannonLocations = new List<Matrix>();
             mLocEngine = new List<Matrix>();
 
             SetLocators();
@@ -432,6 +437,10 @@ namespace SpaceFighter4.Entities.Ships
                 mEngineTrailList.Clear();
 
                 int count = mLocEngine.Count;
+                while (mCachedEngineTrails.Count < count)
+                {
+                    mCachedEngineTrails.Add(new EngineTrail());
+                }
 
                 for (int i = 0; i < count; ++i)
                 {

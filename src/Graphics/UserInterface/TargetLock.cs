@@ -221,6 +221,8 @@ namespace SpaceFighter4.Graphics.UserInterface
 		public void TargetNearest(Vector3 playerPos, Vector3 playerDir)
 		{
 			mShipsInRange.Clear();
+			// An emptied list has no index past its start.
+			targetIndex = 0;
 
 			foreach (KeyValuePair<int, AiShip> entry in mEnemyShipList)
 			{
@@ -263,6 +265,9 @@ namespace SpaceFighter4.Graphics.UserInterface
 				{
 					if (mShipsInRange.Count < mEnemyShipList.Count)
 						TargetNearest(playerPos, playerDir);
+					// With no enemy in range the current target is kept.
+					if (mShipsInRange.Count == 0)
+						return;
 					targetIndex = mShipsInRange.Count;
 				}
 				mTargetShip.IsTargeted = false;
@@ -282,6 +287,9 @@ namespace SpaceFighter4.Graphics.UserInterface
 				{
 					if (mShipsInRange.Count < mEnemyShipList.Count)
 						TargetNearest(playerPos, playerDir);
+					// With no enemy in range the current target is kept.
+					if (mShipsInRange.Count == 0)
+						return;
 					targetIndex = -1;
 				}
 				mTargetShip.IsTargeted = false;
