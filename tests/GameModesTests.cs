@@ -154,8 +154,15 @@ namespace Game.Tests
             mGame.Run(() => typeof(GameMode).GetField("elapsedGameTime", BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(survival, TimeSpan.FromSeconds(301)));
             HashSet<EnemyClass> classes = new HashSet<EnemyClass>();
-            for (int wave = 0; wave < 60; wave++)
+            for (int wave = 0; wave < 63; wave++)
             {
+                if (wave == 60)
+                {
+                    // From 400 s on, every wave raises the difficulty, and the classes' own shields
+                    // are scaled by it.
+                    mGame.Run(() => typeof(GameMode).GetField("elapsedGameTime", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .SetValue(survival, TimeSpan.FromSeconds(401)));
+                }
                 mGame.Run(() =>
                 {
                     foreach (AiShip enemy in new List<AiShip>(enemies.Values))
@@ -167,14 +174,16 @@ namespace Game.Tests
                 classes.UnionWith(mGame.Run(() => enemies.Values.Select(e => e.Class).ToList()));
             }
             Assert.Contains(EnemyClass.Commander, classes);
+            Assert.Equal(7, survival.mDifficulty);
+            Assert.All(enemies.Values, e => Assert.Equal(new[] { 4, 8, 16, 12 }[(int)e.Class] * 7, e.MaxShieldStrength));
         }
 
         /// <summary>
-        /// Each loop spawns the destroyed station again at the next difficulty: its pieces' shields
-        /// are their own times that difficulty.
+        /// Each loop spawns the destroyed capital ship and station again at the next difficulty:
+        /// their shields are their own times that difficulty.
         /// </summary>
         [Fact]
-        public void TheStationSpawnedAgainScalesItsOwnShieldsByTheDifficulty()
+        public void BossesSpawnedAgainScaleTheirOwnShieldsByTheDifficulty()
         {
             mGame.Run(() =>
             {
@@ -188,10 +197,16 @@ namespace Game.Tests
                 MethodInfo damage = typeof(RingSection).GetMethod("ApplyDamage", BindingFlags.NonPublic | BindingFlags.Instance);
                 for (int difficulty = 1; difficulty <= 3; difficulty++)
                 {
+                    if (difficulty > 1)
+                    {
+                        MasterPoolManager.mSelf.ResetCapShipOne(difficulty);
+                    }
+                    MasterPoolManager.mSelf.SpawnCapitalShip(new Vector3(0, 0, 2000), Arcade.ArcadeRound.Round1, difficulty);
                     // Each section dies, as through its weak point, before the next spawn.
                     sections.ForEach(section => damage.Invoke(section, new object[] { 100000 }));
                     MasterPoolManager.mSelf.SpawnSpaceStation(new Vector3(0, 0, -2000), difficulty);
                 }
+                Assert.Equal(2000 * 3, MasterPoolManager.mSelf.CapitalShip.MaxShieldStrength);
                 Assert.All(sections, section => Assert.Equal(3000 * 3, section.MaxShieldStrength));
                 Assert.Equal(3000 * 3, ((StationPillar)piece("mLowerPillar")).MaxShieldStrength);
             });

@@ -53,8 +53,10 @@ namespace SpaceFighter4.Managers
         private int mMaxEnemyUnits = 13;
 
         /// <summary>
-        /// Per-class stats. UpdateDifficulty scales the shield values in place.
+        /// Per-class stats. The shield values are scaled at spawn by the difficulty that
+        /// UpdateDifficulty sets.
         /// </summary>
+        private int mDifficulty = 1;
         private int mScoutMaxShieldStrength = 4;
         private float mScoutMaxTurnSpeed = 0.035f;
         private float mScoutMaxSpeed = 250;
@@ -206,15 +208,13 @@ namespace SpaceFighter4.Managers
         }
 
         /// <summary>
-        /// Multiplies the stored values, so calls compound. Two calls with 2 turn a Scout's 4 into
-        /// 16, and 0 leaves every class at 0. Only ships spawned afterwards get the new values.
+        /// Sets the factor for the classes' own values, so calls do not compound. Two calls with 2
+        /// leave a Scout at 8, and 0 leaves every class at 0. Only ships spawned afterwards get the
+        /// new values.
         /// </summary>
         public void UpdateDifficulty(int difficulty)
         {
-            mScoutMaxShieldStrength *= difficulty;
-            mFighterMaxShieldStrength *= difficulty;
-            mHeavyMaxShieldStrength *= difficulty;
-            mCommanderMaxShieldStrength *= difficulty;
+            mDifficulty = difficulty;
         }
 
         /// <summary>
@@ -318,7 +318,7 @@ namespace SpaceFighter4.Managers
             {
                 case EnemyClass.Scout:
                     temp.CreateShip(pos,
-                                    mScoutMaxShieldStrength,
+                                    mScoutMaxShieldStrength * mDifficulty,
                                     mScoutMaxTurnSpeed,
                                     mScoutMaxSpeed,
                                     mTextures[0],
@@ -328,7 +328,7 @@ namespace SpaceFighter4.Managers
                     break;
                 case EnemyClass.Fighter:
                     temp.CreateShip(pos,
-                                     mFighterMaxShieldStrength,
+                                     mFighterMaxShieldStrength * mDifficulty,
                                      mFighterMaxTurnSpeed,
                                      mFighterMaxSpeed,
                                      mTextures[1],
@@ -338,7 +338,7 @@ namespace SpaceFighter4.Managers
                     break;
                 case EnemyClass.Heavy:
                     temp.CreateShip(pos,
-                                     mHeavyMaxShieldStrength,
+                                     mHeavyMaxShieldStrength * mDifficulty,
                                      mHeavyMaxTurnSpeed,
                                      mHeavyMaxSpeed,
                                      mTextures[2],
@@ -348,7 +348,7 @@ namespace SpaceFighter4.Managers
                     break;
                 case EnemyClass.Commander:
                     temp.CreateShip(pos,
-                                     mCommanderMaxShieldStrength,
+                                     mCommanderMaxShieldStrength * mDifficulty,
                                      mCommanderMaxTurnSpeed,
                                      mCommanderMaxSpeed,
                                      mTextures[3],

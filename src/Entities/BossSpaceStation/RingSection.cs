@@ -34,8 +34,6 @@ namespace SpaceFighter4.Entities.BossSpaceStation
 
         private int mTurretHit = -1;
 
-        private int mMaxHp;
-
         private Vector3 mBroadPhasePos = Vector3.Zero;
 
         private List<Vector3> mOriginalBodyBoxLocations = new List<Vector3>();

@@ -24,7 +24,6 @@ namespace SpaceFighter4.Entities.BossSpaceStation
         private Vector3 mBroadPhasePos = Vector3.Zero;
         private int mTurretHit = -1;
         private bool mWeakPointEnable;
-        private int mMaxHp;
 
         private bool mHitBySlowPod;
         private bool mStartSlowEffect;

@@ -32,6 +32,11 @@ namespace SpaceFighter4.Entities.Ships
 
         protected ArcadeRound mRound;
 
+        /// <summary>
+        /// The maximum shield at difficulty 1; each spawn scales it by the difficulty.
+        /// </summary>
+        protected int mMaxHp;
+
         protected List<BoundingSphere> mBoundingSphereList = new List<BoundingSphere>();
 
         protected int mSectionHit = -1;
@@ -117,9 +122,9 @@ namespace SpaceFighter4.Entities.Ships
 
         public void Reset(int difficulty, PlayerShip target)
         {
-            // The difficulty factor multiplies the current maximum, so each call compounds on the
-            // previous one. A difficulty of 0 makes the inverted value infinite.
-            mMaxShieldStrength *= difficulty;
+            // The difficulty factor multiplies the ship's own maximum, so calls do not compound. A
+            // difficulty of 0 makes the inverted value infinite.
+            mMaxShieldStrength = mMaxHp * difficulty;
             mMaxShieldStrengthInverted = 1f / mMaxShieldStrength;
             mCurrentShieldStrength = mMaxShieldStrength;
             mSectionHit = -1;
@@ -170,6 +175,7 @@ namespace SpaceFighter4.Entities.Ships
 
             mSectionHit = -1;
             mPosition = position;
+            mMaxHp = shieldStrength;
             mMaxShieldStrength = shieldStrength;
             mMaxShieldStrengthInverted = 1f / mMaxShieldStrength;
             mCurrentShieldStrength = mMaxShieldStrength;
@@ -435,7 +441,7 @@ namespace SpaceFighter4.Entities.Ships
 
         public void UpdateDifficulty(int difficulty)
         {
-            mMaxShieldStrength *= difficulty;
+            mMaxShieldStrength = mMaxHp * difficulty;
             ShieldStrength = mMaxShieldStrength;
             mMaxShieldStrengthInverted = 1f / mMaxShieldStrength;
         }
