@@ -151,8 +151,8 @@ namespace Game.Tests
             // From 300 s on, Commanders are among the classes a wave can be.
             GameMode survival = mGame.Run(() => (GameMode)typeof(GameScreen)
                 .GetField("mGameMode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mGame.TopScreen));
-            mGame.Run(() => typeof(GameMode).GetField("elapsedGameTime", BindingFlags.NonPublic | BindingFlags.Instance)
-                .SetValue(survival, TimeSpan.FromSeconds(301)));
+            FieldInfo elapsed = typeof(GameMode).GetField("elapsedGameTime", BindingFlags.NonPublic | BindingFlags.Instance);
+            mGame.Run(() => elapsed.SetValue(survival, TimeSpan.FromSeconds(301)));
             HashSet<EnemyClass> classes = new HashSet<EnemyClass>();
             for (int wave = 0; wave < 63; wave++)
             {
@@ -160,8 +160,7 @@ namespace Game.Tests
                 {
                     // From 400 s on, every wave raises the difficulty, and the classes' own shields
                     // are scaled by it.
-                    mGame.Run(() => typeof(GameMode).GetField("elapsedGameTime", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .SetValue(survival, TimeSpan.FromSeconds(401)));
+                    mGame.Run(() => elapsed.SetValue(survival, TimeSpan.FromSeconds(401)));
                 }
                 mGame.Run(() =>
                 {
