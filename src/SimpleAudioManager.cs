@@ -237,10 +237,10 @@ public class SimpleAudioManager : GameComponent
     /// </summary>
     public void PlaySong(string songName, bool loop)
     {
-        if (CurrentSong != songName)
+        if (CurrentSong != songName || _currentSong == null)
         {
             // Stop first so MediaPlayer never has two songs queued; if the name is then missing,
-            // _currentSong has already been set to null by TryGetValue.
+            // _currentSong has already been set to null by TryGetValue, so the next request plays.
             if (_currentSong != null)
                 MediaPlayer.Stop();
 
@@ -427,6 +427,8 @@ public class SimpleAudioManager : GameComponent
             // general slots are busy.
             if (soundName.StartsWith("Menu"))
             {
+                if (mMenuSound != null)
+                    mMenuSound.Dispose();
                 mMenuSound = sound.CreateInstance();
                 mMenuSound.Volume = volume;
                 mMenuSound.Pitch = pitch;

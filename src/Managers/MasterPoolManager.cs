@@ -84,6 +84,7 @@ namespace SpaceFighter4.Managers {
 
             mCollisionManager = new CollisionManager(80);
 
+            m3DSpriteEffect.Dispose();
             m3DSpriteEffect = new BasicEffect(Globals.mGraphicsDevice)
             {
                 TextureEnabled = true,

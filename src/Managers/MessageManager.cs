@@ -241,9 +241,9 @@ namespace SpaceFighter4.Managers
                 DecrementLife(kv.Key, gameTime.ElapsedGameTime.Milliseconds);
                 UpdateTimer(kv.Key, gameTime.ElapsedGameTime.Milliseconds);
 
-                // kv.Value is the snapshot taken before DecrementLife, so removal happens one
-                // frame after lifespan drops below zero.
-                Message tmp = kv.Value;
+                // Reads the message back after DecrementLife, so it goes in the frame its lifespan
+                // drops below zero.
+                Message tmp = mMessages[kv.Key];
 
                 if (tmp.lifespan < 0 && !tmp.infinite)
                 {

@@ -390,13 +390,18 @@ namespace SpaceFighter4.Managers
 
             // Create the file.
             Stream stream = container.CreateFile(mSaveFileName);
+            try
+            {
+                XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
+                serializer.Serialize(stream, mGameData);
+            }
+            finally
+            {
+                stream.Close();
 
-            XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
-            serializer.Serialize(stream, mGameData);
-            stream.Close();
-        
-            // Dispose the container, to commit the changes.
-            container.Dispose();
+                // Dispose the container, to commit the changes.
+                container.Dispose();
+            }
         }
             
         /// <summary>
@@ -426,11 +431,18 @@ namespace SpaceFighter4.Managers
             Stream stream = container.OpenFile(mSaveFileName, FileMode.Open);          
             XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
 
-            SaveGameData saveData = (SaveGameData)serializer.Deserialize(stream);
-            stream.Close();
+            SaveGameData saveData;
+            try
+            {
+                saveData = (SaveGameData)serializer.Deserialize(stream);
+            }
+            finally
+            {
+                stream.Close();
 
-            // Dispose the container, to commit the changes.
-            container.Dispose();
+                // Dispose the container, to commit the changes.
+                container.Dispose();
+            }
 
             // Replaced only after a full deserialize, so a parse error leaves the earlier data in
             // place for the caller's catch block.

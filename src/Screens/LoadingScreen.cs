@@ -176,7 +176,7 @@ namespace SpaceFighter4.Screens
             spriteBatch.GraphicsDevice.Clear(Color.Black);
             mSlideShow.Draw(spriteBatch);
 
-            if (mShowProgressRing)
+            if (mShowProgressRing && (mState == LoadState.UnDrawn || mState == LoadState.Loading))
             {
                 spriteBatch.Draw(mProgressRingTexture, mProgressRingRect,
                     null, Color.LightBlue, mProgressRotation, mProgressOrigen,
@@ -189,12 +189,10 @@ namespace SpaceFighter4.Screens
             if (mState == LoadState.UnDrawn || mState == LoadState.Loading)
             {
                 displayMessage = mLoadingMessage;
-                mShowProgressRing = true;
             }
             else
             {
                 displayMessage = mLoadCompleteMessage;
-                mShowProgressRing = false;
             }
 
             Vector2 textPosition = new Vector2(mProgressRingRect.X, mProgressRingRect.Y + mProgressRingRect.Height) - mFont.MeasureString(displayMessage) * .5f;

@@ -101,7 +101,7 @@ namespace SpaceFighter4.Screens
 
             mSoundPosition = new Vector2(mStartPosition.X, mStartPosition.Y += mPadding);
             mSoundDescriptionPosition = new Vector2(mOptionAlignment, mSoundPosition.Y + 8.0f);
-            mSoundSliderPosition = new Vector2(mOptionAlignment + (mSoundSliderIndex * mSliderPadding), mSoundPosition.Y);
+            mSoundSliderPosition = new Vector2(mOptionAlignment + (mSoundSliderIndex * mSliderPadding), mSoundPosition.Y - 1.0f);
 
             mControlsPosition = new Vector2(mStartPosition.X, mStartPosition.Y += mPadding);
 
